@@ -1,0 +1,587 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace fmx
+{
+    /// <summary>
+    /// Managed handle over a native date-time object. Every member forwards to FMWrapper.dll with
+    /// this.ptr as the target, so ptr must hold a handle the native library returned before any
+    /// method other than a constructor is called.
+    /// </summary>
+    public class DateTime
+    {
+		/// <summary>
+		/// The field is public and passed by ref in several calls, so the native side receives the
+		/// address of this field rather than a copy of the handle.
+		/// </summary>
+		public IntPtr ptr;
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor1(ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor2(ushort dateString,ulong dateLength,ref IntPtr intl,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor3(ref IntPtr dateText,ref IntPtr intl,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern bool FM_DateTime_IsLeapYear(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_DayOfWeek(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_DayOfYear(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_WeekOfYear(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_Now(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetDate(System.IntPtr self,ref IntPtr datetime,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedDate1(System.IntPtr self,System.Int16 month,System.Int16 day,System.Int16 year,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedDate2(System.IntPtr self,ref IntPtr year,ref IntPtr month,ref IntPtr day,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetDaysSinceEpoch(System.IntPtr self,System.Int64 days,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetTime(System.IntPtr self,ref IntPtr datetime,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedTime1(System.IntPtr self,System.Int64 hour,System.Int16 minute,System.Int16 sec,int usec,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedTime2(System.IntPtr self,ref IntPtr hour,ref IntPtr minute,ref IntPtr sec,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetSecsSinceMidnight(System.IntPtr self,ref IntPtr secs,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetSecondsSinceEpoch(System.IntPtr self,ref IntPtr seconds,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_GetYear(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_GetMonth(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_GetDay(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int32 FM_DateTime_GetDaysSinceEpoch(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int32 FM_DateTime_GetHour(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_GetMinute(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_GetSec(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int32 FM_DateTime_GetUSec(System.IntPtr self,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSeconds(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecsSinceMidnight(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecondsSinceEpoch(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
+
+		/// <summary>
+		/// Each call builds a fresh fmxcpt and passes it by reference, so the native side has a
+		/// slot to report into that is never shared between calls.
+		/// </summary>
+		public DateTime()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			ptr = DateTime.FM_DateTime_Constructor1(ref _x);
+		}
+
+		/// <summary>
+		/// dateString is passed as a single ushort, next to a separate ulong length, exactly as the
+		/// imported signature declares.
+		/// </summary>
+		public DateTime(ushort dateString,ulong dateLength,fmx.Locale intl)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			ptr = DateTime.FM_DateTime_Constructor2(dateString,dateLength,ref intl.ptr,ref _x);
+		}
+
+		/// <summary>
+		/// Both dateText.ptr and intl.ptr are passed by ref, so neither argument may be null.
+		/// Reading .ptr on a null wrapper throws before the native call is made.
+		/// </summary>
+		public DateTime(fmx.Text dateText,fmx.Locale intl)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			ptr = DateTime.FM_DateTime_Constructor3(ref dateText.ptr,ref intl.ptr,ref _x);
+		}
+
+		public bool IsLeapYear()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			bool _tempFMLvalRetVal = DateTime.FM_DateTime_IsLeapYear(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 DayOfWeek()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_DayOfWeek(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 DayOfYear()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_DayOfYear(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 WeekOfYear()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_WeekOfYear(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public void Now()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_Now(this.ptr,ref _x);
+			return;
+		}
+
+		/// <summary>
+		/// Reads from another wrapper's handle. That wrapper must already be constructed, and its
+		/// ptr field is passed by reference.
+		/// </summary>
+		public void SetDate(fmx.DateTime datetime)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_SetDate(this.ptr,ref datetime.ptr,ref _x);
+			return;
+		}
+
+		/// <summary>
+		/// Arguments go month, day, year, which is not the order of the IntPtr overload further
+		/// down. The Int16 result from the native call is returned unchanged.
+		/// </summary>
+		public System.Int16 SetNormalizedDate(System.Int16 month,System.Int16 day,System.Int16 year)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedDate1(this.ptr,month,day,year,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// Every part is widened on the way out: hour to Int64 and usec to int, as the import
+		/// declares, while the C# signature takes Int16 for all four.
+		/// </summary>
+		public System.Int16 SetNormalizedTime(System.Int16 hour,System.Int16 minute,System.Int16 second,System.Int16 usec)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedTime1(this.ptr,hour,minute,second,usec,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// This overload takes year, month, day in that order, unlike the Int16 overload above,
+		/// which takes month, day, year. Swapping the two without reordering arguments silently
+		/// builds a different date.
+		/// </summary>
+		public System.Int16 SetNormalizedDate(System.IntPtr fxptYear,System.IntPtr fxptMonth,System.IntPtr fxptDay)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedDate2(this.ptr,ref fxptYear,ref fxptMonth,ref fxptDay,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// The setter accepts Int64, but GetDaysSinceEpoch returns Int32. A day count that does not
+		/// fit in Int32 cannot come back unchanged through the getter.
+		/// </summary>
+		public void SetDaysSinceEpoch(System.Int64 days)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_SetDaysSinceEpoch(this.ptr,days,ref _x);
+			return;
+		}
+
+		/// <summary>
+		/// The IntPtr is a native handle, passed by reference to the address of this local copy.
+		/// Reassigning the caller's variable afterwards has no effect here.
+		/// </summary>
+		public void SetTime(System.IntPtr datetime)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_SetTime(this.ptr,ref datetime,ref _x);
+			return;
+		}
+
+		/// <summary>
+		/// Hour, minute and second are native handles, not numeric values. Each is passed by
+		/// reference to its local parameter copy.
+		/// </summary>
+		public System.Int16 SetNormalizedTime(System.IntPtr hour,System.IntPtr minute,System.IntPtr second)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedTime2(this.ptr,ref hour,ref minute,ref second,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// fxptSecs is a native handle passed by reference, not a count of seconds.
+		/// </summary>
+		public void SetSecsSinceMidnight(System.IntPtr fxptSecs)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_SetSecsSinceMidnight(this.ptr,ref fxptSecs,ref _x);
+			return;
+		}
+
+		public void SetSecondsSinceEpoch(System.IntPtr fxptSecs)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_SetSecondsSinceEpoch(this.ptr,ref fxptSecs,ref _x);
+			return;
+		}
+
+		public System.Int16 GetYear()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetYear(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 GetMonth()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetMonth(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 GetDay()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetDay(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int32 GetDaysSinceEpoch()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int32 _tempFMLvalRetVal = DateTime.FM_DateTime_GetDaysSinceEpoch(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// The hour comes back as Int32, while minute and second come back as Int16. Callers
+		/// storing all three together need the wider type for the hour.
+		/// </summary>
+		public System.Int32 GetHour()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int32 _tempFMLvalRetVal = DateTime.FM_DateTime_GetHour(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 GetMinute()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetMinute(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int16 GetSec()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetSec(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		public System.Int32 GetUSec()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Int32 _tempFMLvalRetVal = DateTime.FM_DateTime_GetUSec(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// These getters return nothing. Any result is delivered through the native object behind
+		/// fxptResults, which the caller must create and own beforehand.
+		/// </summary>
+		public void GetSeconds(System.IntPtr fxptResults)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_GetSeconds(this.ptr,ref fxptResults,ref _x);
+			return;
+		}
+
+		public void GetSecsSinceMidnight(System.IntPtr fxptResults)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_GetSecsSinceMidnight(this.ptr,ref fxptResults,ref _x);
+			return;
+		}
+
+		public void GetSecondsSinceEpoch(System.IntPtr fxptResults)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			DateTime.FM_DateTime_GetSecondsSinceEpoch(this.ptr,ref fxptResults,ref _x);
+			return;
+		}
+
+    }
+
+    /// <summary>
+    /// Managed handle over a native locale. ptr is set only by the constructors and is passed by
+    /// reference into DateTime's constructors.
+    /// </summary>
+    public class Locale
+    {
+		public IntPtr ptr;
+
+		/// <summary>
+		/// The numeric values are cast to int and handed to the native constructor, so they must
+		/// stay exactly as listed. Values 5 to 15 are not used. kType_Invalid is 65535, the largest
+		/// value that fits in 16 bits.
+		/// </summary>
+		public enum localeType : int
+		{
+			 kType_None = 0, kType_System = 1, kType_UnicodeRaw = 2, kType_UnicodeStandard = 3, kType_Catalog = 4, kType_CAT = 16, kType_HRV = 17, kType_CES = 18, kType_DAN = 19, kType_NLD = 20, kType_ENG = 21, kType_FIN = 22, kType_FIN_fmi = 23, kType_FRA = 24, kType_DEU = 25, kType_DEU_dictionary = 26, kType_ELL = 27, kType_HUN = 28, kType_ISL = 29, kType_ITA = 30, kType_JPN = 31, kType_NOR = 32, kType_POL = 33, kType_POR = 34, kType_RON = 35, kType_RUS = 36, kType_SLK = 37, kType_SLV = 38, kType_SPA = 39, kType_SPA_traditional = 40, kType_SWE = 41, kType_SWE_fmi = 42, kType_TUR = 43, kType_UKR = 44, kType_CHI = 45, kType_CHI_stroke = 46, kType_HE = 47, kType_HI = 48, kType_AR = 49, kType_ET = 50, kType_LT = 51, kType_LV = 52, kType_SR = 53, kType_FA = 54, kType_BG = 55, kType_VI = 56, kType_TH = 57, kType_ELL_Mixed = 58, kType_BEN = 59, kType_TEL = 60, kType_MAR = 61, kType_TAM = 62, kType_GUJ = 63, kType_KAN = 64, kType_MAL = 65, kType_ORI = 66, kType_PAN = 67, kType_SIN = 68, kType_URD = 69, kType_DIV = 70, kType_BUR = 71, kType_SAN = 72, kType_LAO = 73, kType_KHM = 74, kType_BOD = 75, kType_Invalid = 65535
+		}
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_Locale_Constructor1(int inputType,ref fmxcpt x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_Locale_Constructor2(ref Locale locale,ref fmxcpt x);
+
+		/// <summary>
+		/// All three overrides defer to object, so equality is by reference: two Locale wrappers of
+		/// the same native locale compare unequal, and they hash differently.
+		/// </summary>
+		public override bool Equals(System.Object obj)
+		{
+			return base.Equals(obj);
+		}
+	
+		public override int GetHashCode()
+		{
+			return base.GetHashCode();
+		}
+	
+		public override string ToString()
+		{
+			return base.ToString();
+		}
+
+		/// <summary>
+		/// The enum is cast to its int value for the native call. Any int can be cast into the
+		/// enum, including numbers not listed.
+		/// </summary>
+		public Locale(fmx.Locale.localeType inputType)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			ptr = Locale.FM_Locale_Constructor1((int)inputType,ref _x);
+		}
+
+		/// <summary>
+		/// The managed reference to the source wrapper is passed by ref, not copy.ptr. A null copy
+		/// is therefore not caught on the managed side.
+		/// </summary>
+		public Locale(fmx.Locale copy)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			ptr = Locale.FM_Locale_Constructor2(ref copy,ref _x);
+		}
+
+    }
+	/// <summary>
+	/// Managed handle over a native list of values. Unlike DateTime and Locale, it has no access
+	/// modifier, so it is internal to this assembly.
+	/// </summary>
+	class DataVect
+	{
+		public IntPtr ptr;
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_Constructor1(ref fmxcpt x);
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_At(System.IntPtr ptr, uint position, ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern bool FM_DataVect_AtAsBoolean(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_AtAsText(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_AtAsNumber(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_AtAsDate(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_AtAsTime(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_AtAsTimeStamp(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_AtAsBinaryData(System.IntPtr ptr,uint position,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern uint FM_DataVect_Size(System.IntPtr ptr,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DataVect_Clear(System.IntPtr ptr,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern bool FM_DataVect_IsEmpty(System.IntPtr ptr,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DataVect_PushBack(System.IntPtr ptr,System.IntPtr data,ref fmxcpt _x);
+
+		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DataVect_PopBack(System.IntPtr ptr,ref fmxcpt _x);
+
+		/// <summary>
+		/// This overload only adopts an existing handle and makes no native call. It neither
+		/// creates nor copies the list behind p.
+		/// </summary>
+		public DataVect(IntPtr p)
+		{
+			ptr = p;
+		}
+
+		/// <summary>
+		/// This overload asks the native side to create a new, separate list.
+		/// </summary>
+		public DataVect()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			ptr = DataVect.FM_DataVect_Constructor1(ref _x);
+		}
+
+		/// <summary>
+		/// Each call wraps the returned pointer in a new fmx.Text. Two calls for the same position
+		/// give two distinct managed wrappers.
+		/// </summary>
+		public fmx.Text AtAsText(uint position)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsText(this.ptr,position,ref _x);
+			fmx.Text _tempFS = new fmx.Text(_tempFMLvalRetVal);
+			return _tempFS;
+		}
+
+		/// <summary>
+		/// The item is wrapped as fmx.FixPt. A new wrapper is made on every call, even for the same
+		/// position.
+		/// </summary>
+		public fmx.FixPt AtAsNumber(uint position)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsNumber(this.ptr,position,ref _x);
+			fmx.FixPt _tempFS = new fmx.FixPt(_tempFMLvalRetVal);
+			return _tempFS;
+		}
+
+		/// <summary>
+		/// As with the other At methods, the native pointer is wrapped unchecked in a new
+		/// fmx.BinaryData.
+		/// </summary>
+		public fmx.BinaryData AtAsBinaryData(uint position)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsBinaryData(this.ptr,position,ref _x);
+			fmx.BinaryData _tempFS = new fmx.BinaryData(_tempFMLvalRetVal);
+			return _tempFS;
+		}
+
+		/// <summary>
+		/// The value comes straight back as bool, with no managed wrapper, unlike the other At
+		/// methods.
+		/// </summary>
+		public System.Boolean AtAsBoolean(uint position)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.Boolean _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsBoolean(this.ptr,position,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// The count is an unsigned 32-bit value, matching the uint position taken by the At
+		/// methods.
+		/// </summary>
+		public uint Size()
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			uint _tempFMLvalRetVal = DataVect.FM_DataVect_Size(this.ptr,ref _x);
+			return _tempFMLvalRetVal;
+		}
+
+		/// <summary>
+		/// Returns the item in its generic form, wrapped in a new fmx.Data, where the AtAs methods
+		/// request a specific type from the native side.
+		/// </summary>
+		public fmx.Data At(uint position)
+		{
+			fmxcpt _x;
+			_x = new fmxcpt();
+			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_At(this.ptr,position,ref _x);
+			return new fmx.Data(_tempFMLvalRetVal);
+		}
+
+    }
+}
