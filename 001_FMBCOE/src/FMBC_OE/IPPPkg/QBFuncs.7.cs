@@ -9,12 +9,10 @@ using Intuit.Ipp.DataService;
 using Intuit.Ipp.QueryFilter;
 using Intuit.Ipp.LinqExtender;
 using Intuit.Ipp.Security;
-using DevDefined.OAuth.Utility;
 using Intuit.Ipp.Exception;
 
 using System.Text.RegularExpressions;
 
-using FMBC_OE.FMPkg;
 
 namespace FMBC_OE.IPPPkg
 {
