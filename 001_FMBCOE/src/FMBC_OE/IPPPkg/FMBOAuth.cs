@@ -323,14 +323,18 @@ namespace FMBC_OE.IPPPkg
         }
 
         /// <summary>
-        /// Hands the URL to the desktop's browser (on Linux Mono through xdg-open) without waiting;
-        /// a failure is only traced, as the user can still open OAuthLink by hand.
+        /// Hands the URL to the desktop's browser without waiting; a failure is only traced, as the
+        /// user can still open OAuthLink by hand. On Linux xdg-open is started directly: Mono's
+        /// shell execution of a URL finds xdg-open but does not run it.
         /// </summary>
         private void OpenBrowser(string url)
         {
             try
             {
-                using (Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })) { }
+                var start = Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false }
+                    : new ProcessStartInfo(url) { UseShellExecute = true };
+                using (Process.Start(start)) { }
             }
             catch (Exception ex)
             {
