@@ -150,6 +150,8 @@ namespace Intuit.Ipp
                 if (o == null) yield break;
                 PropertyInfo p = Property(o.GetType(), segment);
                 object v = null;
+                PropertyInfo specified = p == null ? null : o.GetType().GetProperty(p.Name + "Specified");
+                if (specified != null && !(bool)specified.GetValue(o, null)) yield break;   // a value never set
                 if (p != null) v = p.GetValue(o, null);
                 else if (IsChoice(o.GetType(), segment)
                     && string.Equals(o.GetType().GetProperty("ItemElementName").GetValue(o, null).ToString(), segment, StringComparison.OrdinalIgnoreCase))

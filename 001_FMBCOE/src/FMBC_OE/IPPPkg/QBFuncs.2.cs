@@ -190,11 +190,11 @@ namespace FMBC_OE.IPPPkg
 
                             if (pi2.PropertyType == typeof(String))
                             {
-                                // "Id" may only be set when updating or querying. For create and
-                                // other operations it is rejected with -503.
-                                if (nestedCheck[1].ToLower() == "id" && op != OperationEnum.update && op != OperationEnum.query)
+                                // "Id" names the stored entity for update, delete, void and query.
+                                // For create and other operations it is rejected with -503.
+                                if (nestedCheck[1].ToLower() == "id" && op != OperationEnum.update && op != OperationEnum.delete && op != OperationEnum.@void && op != OperationEnum.query)
                                 {
-                                    SetError(ref genError, new FMBOError("\"Id\" field can only be set for Update or Query operations", "SetFieldValue", "Error", -503),
+                                    SetError(ref genError, new FMBOError("\"Id\" field can only be set for Update, Delete, Void or Query operations", "SetFieldValue", "Error", -503),
                                         "Error setting field value");
                                     success = false;
                                 }
@@ -476,11 +476,11 @@ namespace FMBC_OE.IPPPkg
                             {
                                 if (pi.PropertyType == typeof(String))
                                 {
-                                    // Same Id rule as for nested fields: only update and query
-                                    // accept it.
-                                    if (field.ToLower() == "id" && op != OperationEnum.update && op != OperationEnum.query)
+                                    // Same Id rule as for nested fields: only update, delete, void
+                                    // and query accept it.
+                                    if (field.ToLower() == "id" && op != OperationEnum.update && op != OperationEnum.delete && op != OperationEnum.@void && op != OperationEnum.query)
                                     {
-                                        SetError(ref genError, new FMBOError("\"Id\" field can only be set for Update or Query operations", "SetFieldValue", "Error", -503),
+                                        SetError(ref genError, new FMBOError("\"Id\" field can only be set for Update, Delete, Void or Query operations", "SetFieldValue", "Error", -503),
                                             "Error setting field value");
                                         success = false;
                                     }

@@ -523,6 +523,9 @@ namespace FMBC_OE.IPPPkg
                 {
                     m_RsRelatedIndex = 0;
                 }
+                // A related level is pushed as the whole array, so the record to go back to is
+                // its element at the position that level had reached.
+                if (owner is Array) { m_currentEntity = ((Array)owner).GetValue(m_RsRelatedIndex); }
                 atEndOfList = false;
             }
             catch (Exception ex)
