@@ -241,7 +241,7 @@ namespace FMBC_OE.IPPPkg
         /// The OAuth 1.0a Authorization header (RFC 5849): the HMAC-SHA1 signature of the method,
         /// the URL without query, and all oauth_ and query parameters sorted.
         /// </summary>
-        public static string AuthorizationHeader(string method, string url, string consumerKey, string consumerSecret,
+        private static string AuthorizationHeader(string method, string url, string consumerKey, string consumerSecret,
             string token, string tokenSecret, Dictionary<string, string> extra)
         {
             var oauth = new Dictionary<string, string>
@@ -277,7 +277,7 @@ namespace FMBC_OE.IPPPkg
         /// <summary>
         /// RFC 3986 percent-encoding of the UTF-8 bytes: all but A-Z a-z 0-9 - . _ ~.
         /// </summary>
-        public static string Encode(string value)
+        private static string Encode(string value)
         {
             var sb = new StringBuilder();
             foreach (byte b in Encoding.UTF8.GetBytes(value ?? ""))
