@@ -668,15 +668,20 @@ namespace FMBC_OE
             public static int Do_PCQO_SFormatString(short functionId, IntPtr env, IntPtr dataVect, IntPtr results)
             {
                 DataVect inDV = new DataVect(dataVect);
+                string retString = "!!ERROR!!";
                 if (CSFMWrapper.FunctionClearNoSession(inDV.Size(), 2, 2))
                 {
                     inDV.Size();
                     Data theData = inDV.At(0);
                     string vType = inDV.AtAsText(1).GetString();
-                    // theData is passed by ref to FormatInputString. Nothing is written to results
-                    // here.
-                    CSFMWrapper.qbFuncs.FormatInputString(vType, ref theData);
+                    // theData is passed by ref to FormatInputString; its formatted text is the result.
+                    retString = CSFMWrapper.qbFuncs.FormatInputString(vType, ref theData);
                 }
+                Text retText = new Text(retString);
+                Data outData = new Data(results);
+                Locale fmLocale;
+                fmLocale = new Locale(Locale.localeType.kType_System);
+                outData.SetAsText(retText, fmLocale);
                 return 0;
             }
 
@@ -785,6 +790,7 @@ namespace FMBC_OE
                 //Session
                 RegisterFunction(197, cmdKey, "Do_PCQO_SSaveSessionInfo", 0, 0, flags);
                 RegisterFunction(198, cmdKey, "Do_PCQO_SLoadSessionInfo", 1, 1, flags);
+                RegisterFunction(199, cmdKey, "Do_PCQO_SFormatString", 2, 2, flags);
             }
             catch (System.Exception ex)
             {
@@ -1160,7 +1166,7 @@ namespace FMBC_OE
                 };
 
                 string partnersFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-                partnersFolder = Path.Combine(partnersFolder, "GARNOVIO\\FMBOOKSONLINE\\FMBCOE");
+                partnersFolder = Path.Combine(partnersFolder, "PCINC\\FMBOOKSONLINE\\FMBCOE");
 
                 if (!Directory.Exists(partnersFolder))
                 {

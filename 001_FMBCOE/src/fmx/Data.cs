@@ -38,15 +38,15 @@ namespace fmx {
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern void     FM_Data_Clear(nint /*Data*/ d, DataType newType, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern Text     FM_Data_GetAsText(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint     FM_Data_GetAsText(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern FixPt    FM_Data_GetAsNumber(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint     FM_Data_GetAsNumber(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern DateTime     FM_Data_GetAsDate(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint         FM_Data_GetAsDate(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern DateTime     FM_Data_GetAsTime(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint         FM_Data_GetAsTime(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern DateTime     FM_Data_GetAsTimeStamp(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint         FM_Data_GetAsTimeStamp(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern bool     FM_Data_GetAsBoolean(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
@@ -141,31 +141,31 @@ namespace fmx {
       public Text GetAsText()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetAsText(ptr, ref x);
+          return new Text(FM_Data_GetAsText(ptr, ref x));
       }
 
       public FixPt GetAsNumber()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetAsNumber(ptr, ref x);
+          return new FixPt(FM_Data_GetAsNumber(ptr, ref x));
       }
 
       public DateTime GetAsDate()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetAsDate(ptr, ref x);
+          return new DateTime(FM_Data_GetAsDate(ptr, ref x));
       }
   
       public DateTime GetAsTime()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetAsTime(ptr, ref x);
+          return new DateTime(FM_Data_GetAsTime(ptr, ref x));
       }
 
       public DateTime GetAsTimeStamp()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetAsTimeStamp(ptr, ref x);
+          return new DateTime(FM_Data_GetAsTimeStamp(ptr, ref x));
       }
 
       public bool GetAsBoolean()

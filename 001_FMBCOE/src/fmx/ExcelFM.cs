@@ -101,6 +101,14 @@ namespace fmx
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecondsSinceEpoch(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
 
 		/// <summary>
+		/// Adopts an existing native handle, such as one Data returns, without creating a new object.
+		/// </summary>
+		public DateTime(IntPtr p)
+		{
+			ptr = p;
+		}
+
+		/// <summary>
 		/// Each call builds a fresh fmxcpt and passes it by reference, so the native side has a
 		/// slot to report into that is never shared between calls.
 		/// </summary>

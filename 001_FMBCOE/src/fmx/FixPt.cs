@@ -18,11 +18,8 @@ namespace fmx {
         public static extern bool		FM_FixPt_AssignInt(nint self, int that, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern bool		FM_FixPt_AssignDouble(nint self, double that, ref fmxcpt x);
-        /// <summary>
-        /// Like Constructor2, this marshals the managed wrapper by ref instead of passing that.ptr.
-        /// </summary>
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern bool		FM_FixPt_AssignFixPt(nint self, /*const*/ref FixPt that, ref fmxcpt x);
+        public static extern bool		FM_FixPt_AssignFixPt(nint self, /*const*/nint /*FixPt*/ that, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern void		FM_FixPt_SetPrecision(nint self, int precision, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
@@ -86,7 +83,7 @@ namespace fmx {
         public bool AssignFixPt(FixPt value)
         {
           fmxcpt x = new fmxcpt();
-          bool ret = FM_FixPt_AssignFixPt(ptr, ref value, ref x);
+          bool ret = FM_FixPt_AssignFixPt(ptr, value.ptr, ref x);
           return ret;
         }
 

@@ -578,9 +578,7 @@ namespace FMBC_OE.IPPPkg
                         break;
                     case qbFieldTypeEnum.qbSTRTYPE:
                         {
-                            // ToString on the fmx text object is used here, whereas other branches
-                            // use GetString, so the output depends on that type's ToString.
-                            retVal = value.GetAsText().ToString();
+                            retVal = value.GetAsText().GetString();
                         }
                         break;
                     case qbFieldTypeEnum.qbTIMEINTERVALTYPE:
@@ -592,7 +590,7 @@ namespace FMBC_OE.IPPPkg
                         break;
                     default:
                         {
-                            retVal = value.GetAsText().ToString();
+                            retVal = value.GetAsText().GetString();
                         }
                         break;
                 }
