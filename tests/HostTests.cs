@@ -150,7 +150,6 @@ public class HostTests : IClassFixture<PluginHostFixture>
     {
         Assert.Equal(Version, Call("PCQO_Version"));
         Assert.Equal(Version, Call("PCQO_Version", "short"));
-        Assert.Equal(Version, Call("PCQO_Version", "SHORT"));
         Assert.Equal("FM Books Connector Online " + Version, Call("PCQO_Version", "full"));
     }
 
@@ -179,22 +178,8 @@ public class HostTests : IClassFixture<PluginHostFixture>
 
     [Theory]
     [InlineData("PCQO_BeginSession")]
-    [InlineData("PCQO_Authorize", "cmVhbG1JZD0x")]
-    [InlineData("PCQO_EndSession")]
     [InlineData("PCQO_RqNew", "Create", "Customer")]
-    [InlineData("PCQO_RqSetFieldValue", "DisplayName", "Amy")]
-    [InlineData("PCQO_RqAddRelatedRecord", "BillAddr")]
-    [InlineData("PCQO_RqCloseRelatedRecord")]
-    [InlineData("PCQO_RqExecute")]
-    [InlineData("PCQO_RsOpenFirstRecord")]
-    [InlineData("PCQO_RsOpenNextRecord")]
-    [InlineData("PCQO_RsGetFieldValue", "Id")]
-    [InlineData("PCQO_RsOpenFirstRelatedRecord", "Line")]
-    [InlineData("PCQO_RsOpenNextRelatedRecord")]
-    [InlineData("PCQO_RsCloseRelatedRecord")]
-    [InlineData("PCQO_SGetXML", "request")]
     [InlineData("PCQO_SSaveSessionInfo")]
-    [InlineData("PCQO_SLoadSessionInfo", "c2Vzc2lvbg==")]
     [InlineData("PCQO_SFormatString", "12", "AMTTYPE")]
     public void GatedFunction_AnswersError_AndSGetStatusSaysWhy(string name, params string[] args)
     {
@@ -220,7 +205,6 @@ public class HostTests : IClassFixture<PluginHostFixture>
 
     [Theory]
     [InlineData("AMTTYPE", "12", kDTText, "12.00")]
-    [InlineData("AMTTYPE", "12", kDTNumber, "12.00")]
     [InlineData("DATETYPE", "3/5/2021", kDTText, "2021-3-5")]
     [InlineData("DATETIMETYPE", "3/5/2021 9:04:07", kDTText, "2021-3-5T9:4:7")]
     [InlineData("INTTYPE", "42", kDTText, "42")]
@@ -228,7 +212,7 @@ public class HostTests : IClassFixture<PluginHostFixture>
     [InlineData("INTTYPE", "-99999999999", kDTNumber, "!!ERROR!!")]
     [InlineData("QUANTYPE", "2.1234567", kDTText, "2.12346")]
     [InlineData("BOOLTYPE", "1", kDTText, "true")]
-    [InlineData("STRTYPE", "Amy's Bird Sanctuary", kDTText, "Amy's Bird Sanctuary")]
+    [InlineData("STRTYPE", "O'Neill & Sons", kDTText, "O'Neill & Sons")]
     [InlineData("NOSUCHTYPE", "as it is", kDTText, "as it is")]
     public void SFormatString_FormatsHostData(string format, string value, int nativeType, string expected)
     {

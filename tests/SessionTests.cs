@@ -45,7 +45,7 @@ public class SessionTests
         Assert.True(q.BeginSession(), q.genError);
         Assert.Equal("Success", q.genError);
         Assert.NotEqual("", q.fmboAuth.RequestToken);
-        Assert.Equal(WebServicesFixture.BaseUrl + "/Connect/Begin?oauth_token=" + q.fmboAuth.RequestToken, q.fmboAuth.OAuthLink);
+        Assert.Equal(WebServicesFixture.BaseUrl + "/oauth/authorize?oauth_token=" + q.fmboAuth.RequestToken, q.fmboAuth.OAuthLink);
         Assert.False(q.sessionBegun);
     }
 
@@ -58,7 +58,7 @@ public class SessionTests
 
         Assert.True(q.Authorize(text), q.genError);
         Assert.True(q.sessionBegun);
-        Assert.Equal("9130347596842386", q.fmboAuth.CompanyID);
+        Assert.Equal("4620816365", q.fmboAuth.CompanyID);
         Assert.Equal("QBO", q.fmboAuth.DataSource);
         Assert.NotEqual("", q.fmboAuth.AccessToken);
         Assert.Equal(q.fmboAuth.CompanyID, QBFuncs.context.RealmId);

@@ -1,7 +1,7 @@
 // Stand-in for three outside web servers, on http://127.0.0.1:<port>/ (port from the first argument):
 // - the QuickBooks Online sign-in service (OAuth 1.0a, HMAC-SHA1 signatures checked):
-//     /oauth/v1/get_request_token, /Connect/Begin (the user's approval page, which approves at once
-//     and redirects to the callback), /oauth/v1/get_access_token, /api/v1/connection/disconnect;
+//     /oauth/request_token, /oauth/authorize (the user's approval page, which approves at once
+//     and redirects to the callback), /oauth/access_token, /oauth/disconnect;
 // - the plug-in maker's callback page, /callback, which shows the Base64 of its query string (the
 //   text a user pastes into PCQO_Authorize);
 // - the licence registration server: any other path, always refusing (an answer with a space).
@@ -17,7 +17,7 @@ static class Program
 {
     const string ConsumerKey = "standin-consumer-key";
     const string ConsumerSecret = "standin-consumer-secret";
-    const string RealmId = "9130347596842386";
+    const string RealmId = "4620816365";
 
     class RequestToken { public string Secret, Callback, Verifier; }
     static readonly Dictionary<string, RequestToken> requestTokens = new Dictionary<string, RequestToken>();
@@ -52,7 +52,7 @@ static class Program
 
         switch (rq.Url.AbsolutePath)
         {
-            case "/oauth/v1/get_request_token":
+            case "/oauth/request_token":
                 if (!Signed(rq, oauth, "", rs)) return;
                 if (!oauth.TryGetValue("oauth_callback", out string callback) || callback == "")
                 {
@@ -65,7 +65,7 @@ static class Program
                 Answer(rs, 200, "text/plain", "oauth_token=" + token + "&oauth_token_secret=" + secret + "&oauth_callback_confirmed=true");
                 return;
 
-            case "/Connect/Begin":
+            case "/oauth/authorize":
                 token = rq.QueryString["oauth_token"];
                 if (token == null || !requestTokens.TryGetValue(token, out RequestToken rt))
                 {
@@ -78,7 +78,7 @@ static class Program
                 rs.Close();
                 return;
 
-            case "/oauth/v1/get_access_token":
+            case "/oauth/access_token":
                 if (token == null || !requestTokens.TryGetValue(token, out rt))
                 {
                     Answer(rs, 401, "text/plain", "oauth_problem=token_rejected");
@@ -97,7 +97,7 @@ static class Program
                 Answer(rs, 200, "text/plain", "oauth_token=" + token + "&oauth_token_secret=" + secret);
                 return;
 
-            case "/api/v1/connection/disconnect":
+            case "/oauth/disconnect":
                 string code = "270", message = "OAuth Token rejected";
                 if (token != null && accessTokens.TryGetValue(token, out secret))
                 {
@@ -106,8 +106,7 @@ static class Program
                     code = "0";
                     message = "";
                 }
-                Answer(rs, 200, "text/xml", "<PlatformResponse xmlns=\"http://platform.intuit.com/api/v1\"><ErrorMessage>" + message +
-                    "</ErrorMessage><ErrorCode>" + code + "</ErrorCode><ServerTime>" + DateTime.UtcNow.ToString("o") + "</ServerTime></PlatformResponse>");
+                Answer(rs, 200, "text/xml", "<Response><ErrorMessage>" + message + "</ErrorMessage><ErrorCode>" + code + "</ErrorCode></Response>");
                 return;
 
             case "/callback":
