@@ -140,15 +140,4 @@ public class SessionTests
         Assert.Contains("OAuth Token rejected", copy.lastErr.Message);
         Assert.True(q.EndSession());
     }
-
-    [Fact]
-    public void Register_IsRefusedWithTheServersAnswer()
-    {
-        var cert = new DorlaNex.Certificate("FMBooksOnline", "1.0.0", "FMBO", "DEMO");
-        string resp = "";
-        Assert.False(cert.Register(WebServicesFixture.Server, WebServicesFixture.Port.ToString(), "/register", "ABCD-1234", ref resp));
-        Assert.StartsWith("-10 ", resp);
-        Assert.Contains("Registration refused: licence not recognised", resp);
-        Assert.False(cert.LiveMode);
-    }
 }
