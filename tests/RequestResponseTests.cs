@@ -208,7 +208,7 @@ public class RequestResponseTests
             Assert.Equal(0m, Dec(Get(q, "TotalAmt")));
         }
         else
-            Assert.Contains("Exception 500: Unsupported Operation", Refused(q));
+            Assert.Contains("Exception 500: Unsupported operation", Refused(q));
 
         // delete
         Assert.True(q.RqNew("delete", entity));
@@ -268,7 +268,7 @@ public class RequestResponseTests
 
         // a field the entity does not have
         Assert.False(Query(q, "Customer", "QueryString", "Select * from Customer WHERE Colour = 'red'"));
-        Assert.Contains("Exception 4001: QueryValidationError", q.genError);
+        Assert.Contains("Exception 4001: Unknown query field", q.genError);
     }
 
     [Fact]
@@ -487,8 +487,8 @@ public class RequestResponseTests
         Assert.True(q.RqNew("create", "Customer"));
         Set(q, "DisplayName", "bob");
         Refused(q);
-        Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-16\"?><exception><message>Duplicate Name Exists Error</message><source>Intuit.Ipp</source>"
-            + "<innerException><message>Duplicate Name Exists Error</message><source>Intuit.Ipp</source><element>DisplayName</element></innerException></exception>",
+        Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-16\"?><exception><message>Duplicate name</message><source>Intuit.Ipp</source>"
+            + "<innerException><message>Duplicate name</message><source>Intuit.Ipp</source><element>DisplayName</element></innerException></exception>",
             q.SGetXML("response"));
         Assert.Equal("!!ERROR!!", q.SGetXML("answer"));
         Assert.Contains("-3", q.genError);
@@ -502,11 +502,11 @@ public class RequestResponseTests
         QBFuncs q = Session();
         Assert.True(q.RqNew("create", "Customer"));
         Set(q, "CompanyName", "No Name Ltd");
-        Assert.Contains("Exception 2020: Required param missing, need to supply the required value for the API\r\nRequired parameter DisplayName is missing in the request (DisplayName)", Refused(q));
+        Assert.Contains("Exception 2020: Required field missing\r\nThe request has no DisplayName (DisplayName)", Refused(q));
 
         Assert.True(q.RqNew("create", "Invoice"));
         Set(q, "DocNumber", "1");
-        Assert.Contains("Exception 2020: Required param missing", Refused(q));
+        Assert.Contains("Exception 2020: Required field missing", Refused(q));
         Assert.Contains("(CustomerRef)", q.genError);
 
         Assert.True(q.RqNew("create", "Item"));
@@ -517,11 +517,11 @@ public class RequestResponseTests
         Assert.Equal("Ann Lee", Get(q, "DisplayName"));
         Assert.True(q.RqNew("create", "Customer"));
         Set(q, "DisplayName", "ann lee");   // customers, vendors and employees share names
-        Assert.Contains("Exception 6240: Duplicate Name Exists Error", Refused(q));
+        Assert.Contains("Exception 6240: Duplicate name", Refused(q));
         Create(q, "Class", "Name", "North");
         Assert.True(q.RqNew("create", "Class"));
         Set(q, "Name", "North");
-        Assert.Contains("Exception 6240: Duplicate Name Exists Error", Refused(q));
+        Assert.Contains("Exception 6240: Duplicate name", Refused(q));
         Assert.Contains("(Name)", q.genError);
         Assert.Equal(1, q.RqGetCountForEntity("Class"));
     }
@@ -537,19 +537,19 @@ public class RequestResponseTests
         Execute(q);
         Assert.True(q.RqNew("update", "Customer"));
         Set(q, "Id", c.Customer, "SyncToken", "0", "CompanyName", "Acme 2");
-        Assert.Contains("Exception 5010: Stale Object Error", Refused(q));
+        Assert.Contains("Exception 5010: Stale object", Refused(q));
         Assert.Contains("(SyncToken)", q.genError);
 
         Assert.True(q.RqNew("delete", "Customer"));
         Set(q, "Id", "999", "SyncToken", "0");
-        Assert.Contains("Exception 610: Object Not Found", Refused(q));
+        Assert.Contains("Exception 610: Object not found", Refused(q));
         Assert.True(q.RqNew("update", "Vendor"));
         Set(q, "Id", c.Customer, "SyncToken", "1");   // a customer's Id is no vendor's
-        Assert.Contains("Exception 610: Object Not Found", Refused(q));
+        Assert.Contains("Exception 610: Object not found", Refused(q));
 
         Assert.True(q.RqNew("create", "Invoice"));
         Set(q, "CustomerRef::Value", c.Vendor);
-        Assert.Contains("Exception 2500: Invalid Reference Id", Refused(q));
+        Assert.Contains("Exception 2500: Invalid reference", Refused(q));
         Assert.Contains("(CustomerRef)", q.genError);
         Assert.True(q.RqNew("create", "Invoice"));
         Set(q, "CustomerRef::Value", c.Customer);
@@ -563,7 +563,7 @@ public class RequestResponseTests
 
         Assert.True(q.RqNew("void", "Customer"));
         Set(q, "Id", c.Customer, "SyncToken", "1");
-        Assert.Contains("Exception 500: Unsupported Operation\r\nOperation Void is not supported for Customer", Refused(q));
+        Assert.Contains("Exception 500: Unsupported operation\r\nVoid is for transactions only, not for Customer", Refused(q));
 
         Assert.Equal(0, q.RqGetCountForEntity("Invoice"));
         Assert.True(Query(q, "Customer", "Id", c.Customer));

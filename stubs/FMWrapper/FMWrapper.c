@@ -337,7 +337,6 @@ EXPORT int16_t FM_DateTime_GetDay(const FMDateTime *s, fmxcpt *x) { set_err(x, k
 EXPORT int32_t FM_DateTime_GetHour(const FMDateTime *s, fmxcpt *x) { set_err(x, kNoErr); return s ? s->hour : 0; }
 EXPORT int16_t FM_DateTime_GetMinute(const FMDateTime *s, fmxcpt *x) { set_err(x, kNoErr); return s ? (int16_t)s->minute : 0; }
 EXPORT int16_t FM_DateTime_GetSec(const FMDateTime *s, fmxcpt *x) { set_err(x, kNoErr); return s ? (int16_t)s->sec : 0; }
-EXPORT int32_t FM_DateTime_GetUSec(const FMDateTime *s, fmxcpt *x) { set_err(x, kNoErr); return s ? s->usec : 0; }
 
 /* Reads an unsigned number at *i, skipping nothing; returns -1 when there is no digit. */
 static int64_t read_uint(const FMText *t, uint32_t *i, int *ndigits)

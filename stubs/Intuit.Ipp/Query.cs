@@ -101,7 +101,7 @@ namespace Intuit.Ipp
 
         internal static Exception.ValidationException Error(string code, string detail)
         {
-            return CompanyStore.Refused(code, code == "4000" ? "QueryParserError" : "QueryValidationError", "query", detail);
+            return CompanyStore.Refused(code, code == "4000" ? "Invalid query" : "Unknown query field", "query", detail);
         }
 
         /// <summary>One "field = value" condition; a dotted path reaches into parts, a reference compares its Value.</summary>

@@ -83,8 +83,8 @@ namespace Intuit.Ipp
             lock (gate)
             {
                 if (!(entity is Transaction))
-                    throw Wrapped("500", "Unsupported Operation", "Operation",
-                        string.Format("Operation Void is not supported for {0}", typeof(T).Name));
+                    throw Wrapped("500", "Unsupported operation", "Operation",
+                        string.Format("Void is for transactions only, not for {0}", typeof(T).Name));
                 T stored = Current(entity);
                 Transaction txn = (Transaction)(object)Copy(stored);
                 foreach (Line line in txn.Line ?? new Line[0])
@@ -105,12 +105,12 @@ namespace Intuit.Ipp
             if (string.IsNullOrEmpty(entity.Id)) throw Required("Id");
             T stored = entities.OfType<T>().FirstOrDefault(e => e.GetType() == typeof(T) && e.Id == entity.Id);
             if (stored == null)
-                throw Wrapped("610", "Object Not Found", "Id",
-                    string.Format("Object Not Found : Something you're trying to use has been made inactive or deleted. {0} Id {1}", typeof(T).Name, entity.Id));
+                throw Wrapped("610", "Object not found", "Id",
+                    string.Format("No {0} with Id {1} is stored", typeof(T).Name, entity.Id));
             if (string.IsNullOrEmpty(entity.SyncToken)) throw Required("SyncToken");
             if (entity.SyncToken != stored.SyncToken)
-                throw Refused("5010", "Stale Object Error", "SyncToken",
-                    string.Format("Stale Object Error : You and another user were working on the same thing. {0} Id {1} is at SyncToken {2}, the request sent {3}",
+                throw Refused("5010", "Stale object", "SyncToken",
+                    string.Format("{0} Id {1} is at SyncToken {2}, the request sent {3}",
                         typeof(T).Name, stored.Id, stored.SyncToken, entity.SyncToken));
             return stored;
         }
@@ -243,8 +243,8 @@ namespace Intuit.Ipp
                 {
                     Type[] targets = IsEmpty(reference) ? null : Targets(name, reference, ownerType);
                     if (targets != null && !entities.Any(e => targets.Contains(e.GetType()) && e.Id == reference.Value.Trim()))
-                        throw Refused("2500", "Invalid Reference Id", name,
-                            string.Format("Invalid Reference Id : {0} {1} is not a stored {2}", name, reference.Value,
+                        throw Refused("2500", "Invalid reference", name,
+                            string.Format("{0} {1} is not a stored {2}", name, reference.Value,
                                 string.Join(" or ", targets.Select(t => t.Name))));
                 }
                 else if (value is Array)
@@ -305,14 +305,14 @@ namespace Intuit.Ipp
 
         private static ValidationException Required(string element)
         {
-            return Refused("2020", "Required param missing, need to supply the required value for the API", element,
-                string.Format("Required parameter {0} is missing in the request", element));
+            return Refused("2020", "Required field missing", element,
+                string.Format("The request has no {0}", element));
         }
 
         private static ValidationException Duplicate(string element, string name)
         {
-            return Refused("6240", "Duplicate Name Exists Error", element,
-                string.Format("The name supplied already exists. : Another entity is already using the name {0}. Please use a different name.", name));
+            return Refused("6240", "Duplicate name", element,
+                string.Format("Another entity already uses the name {0}", name));
         }
 
         /// <summary>A service fault that is not a validation error reaches the caller wrapped, as the SDK's call layer passes it on.</summary>

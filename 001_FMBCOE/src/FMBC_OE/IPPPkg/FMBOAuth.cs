@@ -275,20 +275,11 @@ namespace FMBC_OE.IPPPkg
         }
 
         /// <summary>
-        /// RFC 3986 percent-encoding of the UTF-8 bytes: all but A-Z a-z 0-9 - . _ ~.
+        /// RFC 3986 percent-encoding: all but A-Z a-z 0-9 - . _ ~.
         /// </summary>
         private static string Encode(string value)
         {
-            var sb = new StringBuilder();
-            foreach (byte b in Encoding.UTF8.GetBytes(value ?? ""))
-            {
-                char c = (char)b;
-                if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '-' || c == '.' || c == '_' || c == '~')
-                    sb.Append(c);
-                else
-                    sb.AppendFormat("%{0:X2}", b);
-            }
-            return sb.ToString();
+            return Uri.EscapeDataString(value ?? "");
         }
 
         private static Dictionary<string, string> ParseForm(string text)
