@@ -181,17 +181,10 @@ public class HostTests : IClassFixture<PluginHostFixture>
     [InlineData("PCQO_RqNew", "Create", "Customer")]
     [InlineData("PCQO_SSaveSessionInfo")]
     [InlineData("PCQO_SFormatString", "12", "AMTTYPE")]
+    [InlineData("PCQO_SCountEntities", "Customer")]
     public void GatedFunction_AnswersError_AndSGetStatusSaysWhy(string name, params string[] args)
     {
         Assert.Equal("!!ERROR!!", Call(name, args));
-        Assert.Equal(NotRegistered, Call("PCQO_SGetStatus"));
-    }
-
-    [Fact]
-    public void SCountEntities_Unregistered_LeavesTheResultEmpty()
-    {
-        // On a failed check it writes nothing into the result (see its comment).
-        Assert.Equal("", Call("PCQO_SCountEntities", "Customer"));
         Assert.Equal(NotRegistered, Call("PCQO_SGetStatus"));
     }
 
@@ -212,7 +205,7 @@ public class HostTests : IClassFixture<PluginHostFixture>
     [InlineData("INTTYPE", "-99999999999", kDTNumber, "!!ERROR!!")]
     [InlineData("QUANTYPE", "2.1234567", kDTText, "2.12346")]
     [InlineData("BOOLTYPE", "1", kDTText, "true")]
-    [InlineData("STRTYPE", "O'Neill & Sons", kDTText, "O'Neill & Sons")]
+    [InlineData("STRTYPE", "Café Noir, O'Neill & Sons", kDTText, "Café Noir, O'Neill & Sons")]
     [InlineData("NOSUCHTYPE", "as it is", kDTText, "as it is")]
     public void SFormatString_FormatsHostData(string format, string value, int nativeType, string expected)
     {

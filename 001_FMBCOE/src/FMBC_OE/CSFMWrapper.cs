@@ -313,21 +313,21 @@ namespace FMBC_OE
                     // A negative count is the failure signal. Success returns a number and failure
                     // returns the error text, so the result type varies.
                     if (count < 0)
-                    {
                         retString = "!!ERROR!!";
-                        Text retTExt = new Text(retString);
-                        Locale fmLocale;
-                        fmLocale = new Locale(Locale.localeType.kType_System);
-                        outData.SetAsText(retTExt, fmLocale);
-                    }
                     else
                     {
                         FixPt retNum = new FixPt(count);
                         outData.SetAsNumber(retNum);
                     }
                 }
-                // The result is written only when all checks pass. When the check fails, nothing
-                // is stored, so the "!!ERROR!!" string is never returned.
+                // Every failed path, the checks and a negative count alike, answers the error text.
+                if (retString == "!!ERROR!!")
+                {
+                    Text retTExt = new Text(retString);
+                    Locale fmLocale;
+                    fmLocale = new Locale(Locale.localeType.kType_System);
+                    outData.SetAsText(retTExt, fmLocale);
+                }
                 return 0;
             }
 

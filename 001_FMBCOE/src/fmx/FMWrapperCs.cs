@@ -152,16 +152,17 @@ namespace fmx
             uint position = 0;
             uint npos = uint.MaxValue;
             size = FM_Text_GetSize(this.ptr, ref x);
-            // Allocates one byte beyond the reported size so the native copy has room for a
-            // terminator; the buffer size passed below is size + 1 to match. An empty value (size
-            // 0) still gets a one-byte buffer.
-            IntPtr buffer = Marshal.AllocHGlobal((int)size + 1);
+            // The size counts characters, and the native encoding can take up to four bytes for
+            // one, so the buffer has room for that many bytes plus a terminator. An empty value
+            // (size 0) still gets a one-byte buffer.
+            uint bufferSize = size * 4 + 1;
+            IntPtr buffer = Marshal.AllocHGlobal((int)bufferSize);
             // Position 0 with a length of uint.MaxValue asks for the text from the start to its
             // end, so the whole value is copied rather than a fixed count.
-            FM_Text_GetBytes(this.ptr, buffer, size + 1, position, npos, Encoding.kEncoding_Native, ref x);
-            // Reads exactly size bytes, so the result does not depend on where a terminator lands.
+            FM_Text_GetBytes(this.ptr, buffer, bufferSize, position, npos, Encoding.kEncoding_Native, ref x);
+            // Reads up to the terminator the native copy writes after the encoded bytes.
             // The bytes are decoded as ANSI, matching the native encoding requested above.
-            String s = Marshal.PtrToStringAnsi(buffer, (int)size);
+            String s = Marshal.PtrToStringAnsi(buffer);
             // The buffer is freed only after the managed string has been built from it; swapping
             // these two steps would read freed memory.
             Marshal.FreeHGlobal(buffer);
