@@ -41,7 +41,7 @@ namespace FMBC_OE.IPPPkg
                 {
                     // For example, with a start of "STARTPOSITION" and startPos 1, "select * from
                     // Customer" becomes "select * from Customer STARTPOSITION 1".
-                    query = String.Format(query + " {0} {1}", start, startPos);
+                    query = query + String.Format(" {0} {1}", start, startPos);
                 }
             }
             else
@@ -117,9 +117,9 @@ namespace FMBC_OE.IPPPkg
                 if(rtnValue == true)
                 {
                     m_RqRelatedIndex = 0;
-                    // When an operation returns no records, the entity that was sent is used as
-                    // the single response record, so the record set is never empty after success.
-                    if (m_RsEntities.Count < 1)
+                    // When a change returns no records, the entity the service sent back is the
+                    // single response record. A query keeps only the records it found.
+                    if (m_RsEntities.Count < 1 && op != OperationEnum.query)
                     {
                         m_RsEntities.Add(m_currentEntity);
                     }

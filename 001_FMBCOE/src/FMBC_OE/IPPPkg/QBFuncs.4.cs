@@ -262,8 +262,8 @@ namespace FMBC_OE.IPPPkg
                             // The two appends produce the query text, a space, max, a space and
                             // the number. For example, with maxResults 500 the query ends in " " +
                             // max + " 500".
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         // m_currentEntity holds the query result, which replaces the Customer
@@ -377,8 +377,8 @@ namespace FMBC_OE.IPPPkg
                         // keeps the change.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = invoiceQuery.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -475,8 +475,8 @@ namespace FMBC_OE.IPPPkg
                         // text.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = billQuery.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -575,8 +575,8 @@ namespace FMBC_OE.IPPPkg
                         // text.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = billpmtQuery.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -674,8 +674,8 @@ namespace FMBC_OE.IPPPkg
                         // text.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = creditMemoQuery.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -773,8 +773,8 @@ namespace FMBC_OE.IPPPkg
                         // text.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = estimateQuery.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -873,8 +873,8 @@ namespace FMBC_OE.IPPPkg
                         // text.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = journalEntryQuery.ExecuteIdsQuery(query, QueryOperationType.query);                      

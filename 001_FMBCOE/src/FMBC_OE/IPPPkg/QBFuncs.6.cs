@@ -77,8 +77,8 @@ namespace FMBC_OE.IPPPkg
                         // 120". Appending a second limit clause would yield an invalid query.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -199,8 +199,8 @@ namespace FMBC_OE.IPPPkg
                         // already contain max.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -315,8 +315,8 @@ namespace FMBC_OE.IPPPkg
                         // already supplied one.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -428,8 +428,8 @@ namespace FMBC_OE.IPPPkg
                         // A limit clause is appended only if the query text lacks the max keyword.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -543,8 +543,8 @@ namespace FMBC_OE.IPPPkg
                         // query.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -657,8 +657,8 @@ namespace FMBC_OE.IPPPkg
                         // does not already hold max.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -771,8 +771,8 @@ namespace FMBC_OE.IPPPkg
                         // max.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -885,8 +885,8 @@ namespace FMBC_OE.IPPPkg
                         // max.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);
@@ -999,8 +999,8 @@ namespace FMBC_OE.IPPPkg
                         // max.
                         if (!query.Contains(max))
                         {
-                            query = string.Format(query + " {0}", max);
-                            query = string.Format(query + " {0}", maxResults.ToString());
+                            query = query + string.Format(" {0}", max);
+                            query = query + string.Format(" {0}", maxResults.ToString());
                         }
 
                         this.m_currentEntity = querySvc.ExecuteIdsQuery(query, QueryOperationType.query);

@@ -82,8 +82,8 @@ namespace FMBC_OE.IPPPkg
                             // + max + " 3".
                             if (!query.Contains(max))
                             {
-                                query = string.Format(query + " {0}", max);
-                                query = string.Format(query + " {0}", maxResults.ToString());
+                                query = query + string.Format(" {0}", max);
+                                query = query + string.Format(" {0}", maxResults.ToString());
                             }
 
                             m_currentEntity = _queryService.ExecuteIdsQuery(query, Intuit.Ipp.QueryFilter.QueryOperationType.query);
