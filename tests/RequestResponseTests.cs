@@ -312,6 +312,9 @@ public class RequestResponseTests
             Assert.True(q.RqCloseRelatedRecord(), q.genError);
             Assert.True(q.RqCloseRelatedRecord(), q.genError);
         }
+        Assert.True(q.RqAddRelatedRecord("Line"), q.genError);   // a line with no detail under it
+        Set(q, "Amount", "5", "Description", "Delivery");
+        Assert.True(q.RqCloseRelatedRecord(), q.genError);
         Assert.True(q.RqAddRelatedRecord("BillAddr"), q.genError);
         Set(q, "Line1", "1 High St", "City", "Leeds", "PostalCode", "LS1");
         Assert.True(q.RqCloseRelatedRecord(), q.genError);
@@ -325,7 +328,7 @@ public class RequestResponseTests
         Execute(q);
 
         string invoice = Get(q, "Id");
-        Assert.Equal(125m, Dec(Get(q, "TotalAmt")));
+        Assert.Equal(130m, Dec(Get(q, "TotalAmt")));
         Assert.Equal("Leeds", Get(q, "BillAddr::City"));
         Assert.Equal("Blue", Get(q, "CustomField::StringValue"));
         Assert.Equal("Crew", Get(q, "CustomField::Name"));
@@ -450,6 +453,8 @@ public class RequestResponseTests
             Assert.True(q.RsOpenFirstRelatedRecord("SalesItemLineDetail"), q.genError);
             Assert.Equal(c.Item, Get(q, "ItemRef"));
             Assert.Equal(amounts.Last(), Dec(Get(q, "UnitPrice")));
+            Assert.True(q.RsOpenNextRelatedRecord(), q.genError);   // a line has one detail
+            Assert.True(q.atEndOfList);
             Assert.True(q.RsCloseRelatedRecord(), q.genError);
             Assert.Equal(amounts.Last(), Dec(Get(q, "Amount")));   // back on the same line
             Assert.True(q.RsOpenNextRelatedRecord(), q.genError);

@@ -398,9 +398,9 @@ namespace FMBC_OE.IPPPkg
                     }
                     // Opening a related level always selects its first element.
                     m_currentEntity = relatedRecords[0];
-                    // The whole property value (the array, not just its first element) is pushed,
-                    // so the stack grows by exactly one entry per related level.
-                    m_RsNavigation.Add(relatedRecord);
+                    // The record opened, not the array it sits in, is pushed, so the level below
+                    // finds its owner here; the stack grows by one entry per related level.
+                    m_RsNavigation.Add(m_currentEntity);
                     m_RsNavIndex++;
                     // The parent's position is saved before m_RsRelatedIndex is reset to 0 for the
                     // new level; RsCloseRelatedRecord pops it back.
@@ -467,6 +467,7 @@ namespace FMBC_OE.IPPPkg
                     if (m_RsRelatedIndex < relatedRecords.Count)
                     { 
                         m_currentEntity = relatedRecords[m_RsRelatedIndex];
+                        m_RsNavigation[m_RsNavIndex] = m_currentEntity;
                         // The top entry of m_RsRelatedRecordIndices mirrors m_RsRelatedIndex so
                         // RsCloseRelatedRecord can restore the parent level's position after
                         // popping.
@@ -523,9 +524,6 @@ namespace FMBC_OE.IPPPkg
                 {
                     m_RsRelatedIndex = 0;
                 }
-                // A related level is pushed as the whole array, so the record to go back to is
-                // its element at the position that level had reached.
-                if (owner is Array) { m_currentEntity = ((Array)owner).GetValue(m_RsRelatedIndex); }
                 atEndOfList = false;
             }
             catch (Exception ex)
@@ -623,9 +621,10 @@ namespace FMBC_OE.IPPPkg
                             "An error occurred while adding a related record");
                         return false;
                     }
-                    // addingALine tells RqCloseRelatedRecord not to link this record through
-                    // LinkRelatedRecord, because details are attached to their Line here.
-                    addingALine = true;
+                    // addingALine tells RqCloseRelatedRecord not to link a detail through
+                    // LinkRelatedRecord, because details are attached to their Line here. A Line
+                    // itself is linked to its owner when it is closed.
+                    addingALine = relatedRecord.GetType() != typeof(Line);
                     if(relatedRecord.GetType() != typeof(Line))
                     {
                         // A detail goes onto the most recently added open Line, so a Line must be
