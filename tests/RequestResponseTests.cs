@@ -262,6 +262,10 @@ public class RequestResponseTests
         Assert.True(Query(q, "Customer", "QueryString", "select * FROM Customer where BillAddr::City = 'york'"));
         Assert.Equal(new[] { "Jones" }, ReadAll(q, "DisplayName"));
 
+        // a filter whose name is inside an earlier value still counts
+        Create(q, "Customer", "DisplayName", "Active Sports", "Active", "false");
+        Assert.False(Query(q, "Customer", "DisplayName", "Active Sports", "Active", "true"));
+
         // nothing found is an informational warning
         Assert.False(Query(q, "Customer", "DisplayName", "Nobody"));
         Assert.Contains("Info 1: No results found", q.genError);
@@ -348,6 +352,14 @@ public class RequestResponseTests
         Assert.True(q.RsOpenFirstRelatedRecord("Line"), q.genError);
         Assert.Equal(invoice, Get(q, "LinkedTxn::TxnId"));
         Assert.Equal("Invoice", Get(q, "LinkedTxn::TxnType"));
+
+        // the link and a custom field set through nested names, into new and filled arrays
+        Assert.True(q.RqNew("create", "Payment"));
+        Set(q, "CustomerRef::Value", c.Customer, "LinkedTxn::TxnId", invoice, "LinkedTxn::TxnType", "Invoice", "CustomField::Name", "Ref");
+        Execute(q);
+        Assert.Equal(invoice, Get(q, "LinkedTxn::TxnId"));
+        Assert.Equal("Invoice", Get(q, "LinkedTxn::TxnType"));
+        Assert.Equal("Ref", Get(q, "CustomField::Name"));
     }
 
     [Fact]

@@ -65,23 +65,23 @@ namespace FMBC_OE.IPPPkg
                         // and is formatted as an empty literal.
                         String quotedValue = (value == null) ? value : value.Replace("'", "\\'");
 
-                        // The first filter adds WHERE and every later one adds AND. The test is
-                        // case-sensitive, so a query typed with a lowercase "where" would get a
-                        // second WHERE.
-                        if (!query.Contains("WHERE"))
-                            query = String.Format(query + " WHERE {0} = '{1}'", field, quotedValue);
+                        // The first filter adds WHERE and every later one adds AND. The test
+                        // ignores letter case, so a query typed with "where" gets AND as well.
+                        // The query text is appended, not used as a format string, so braces in
+                        // it stay as they are.
+                        if (query.IndexOf("WHERE", StringComparison.OrdinalIgnoreCase) < 0)
+                            query = query + String.Format(" WHERE {0} = '{1}'", field, quotedValue);
                         else
                         {
-                            // This is a plain substring test on the whole query text, so a field
-                            // already named anywhere in it, even inside a longer name or a value
-                            // ("Name" inside "DisplayName"), adds no new condition. The call still
-                            // reports success.
-                            if (query.Contains(field))
+                            // A field that already has a condition ("Name = ") adds no second
+                            // one; a longer name or a value that contains it ("DisplayName",
+                            // 'Name Co') does not count.
+                            if (query.Contains(" " + field + " = "))
                             {
                                 success = true;
                             }
                             else
-                                query = String.Format(query + " AND {0} = '{1}'", field, quotedValue);
+                                query = query + String.Format(" AND {0} = '{1}'", field, quotedValue);
                         }
                     }
                 }
@@ -117,7 +117,7 @@ namespace FMBC_OE.IPPPkg
                             }
                         }
 
-                        Type piType = pi.PropertyType;
+                        Type piType = (pi == null) ? null : pi.PropertyType;
 
                         if (piType != null)
                         {
@@ -175,6 +175,14 @@ namespace FMBC_OE.IPPPkg
                                 pi.SetValue(m_currentEntity, nestedValue, null);
                             }
 
+                            // An array member (LinkedTxn, CustomField) is set through its first
+                            // element, whether the array was made above or came with the entity.
+                            if (nestedValue is Array)
+                            {
+                                nestedValue = ((Array)nestedValue).GetValue(0);
+                                piType = nestedValue.GetType();
+                            }
+
                             PropertyInfo pi2 = piType.GetProperty(nestedCheck[1]);
                             if (pi2 == null)
                             {
@@ -188,7 +196,11 @@ namespace FMBC_OE.IPPPkg
                                 }
                             }
 
-                            if (pi2.PropertyType == typeof(String))
+                            if (pi2 == null)
+                            {
+                                // The error is set above; nothing is written.
+                            }
+                            else if (pi2.PropertyType == typeof(String))
                             {
                                 // "Id" names the stored entity for update, delete, void and query.
                                 // For create and other operations it is rejected with -503.
@@ -293,9 +305,9 @@ namespace FMBC_OE.IPPPkg
                                 }
 
                                 //Since we're using custom fields to store multiple items some special handling is required
-                                if (nestedValue.GetType() == typeof(Intuit.Ipp.Data.CustomField[]))
+                                if (nestedValue.GetType() == typeof(Intuit.Ipp.Data.CustomField))
                                 {
-                                    pi2.SetValue(((Intuit.Ipp.Data.CustomField[])nestedValue)[0], value, null);
+                                    pi2.SetValue(nestedValue, value, null);
                                 }
                                 else
                                 {
@@ -470,7 +482,7 @@ namespace FMBC_OE.IPPPkg
                                 }
                             }
 
-                            Type piType = pi.PropertyType;
+                            Type piType = (pi == null) ? null : pi.PropertyType;
 
                             if (piType != null)
                             {
