@@ -513,17 +513,17 @@ namespace FMBC_OE.IPPPkg {
 
                                 tempObj = tempPropInfo.GetValue(tempEnt, null);
 
-                                // These branches test the parent property's declared type first.
-                                // The child value's own runtime type is examined only when none of
-                                // them matches.
-                                if (propInfo.PropertyType == typeof(PhysicalAddress)) {
+                                // A null child reads as "", as a null parent does. The branches then
+                                // test the parent property's declared type first. The child value's
+                                // own runtime type is examined only when none of them matches.
+                                if (tempObj == null) {
+                                    retStr = "";
+                                }
+                                else if (propInfo.PropertyType == typeof(PhysicalAddress)) {
                                     retStr = tempObj as string;
                                     fieldType = "string";
                                 }
                                 else if (propInfo.PropertyType == typeof(JobInfo)) {
-                                    // These branches expect a non-null child value. A null one
-                                    // throws on GetType and is reported by the catch as error
-                                    // -990.
                                     if (tempObj.GetType() == typeof(string)) {
                                         retStr = tempObj as string;
                                         fieldType = "string";
@@ -581,7 +581,7 @@ namespace FMBC_OE.IPPPkg {
                                         fieldType = "datetime";
                                     }
                                     else if (tempObj.GetType() == typeof(CustomFieldTypeEnum)) {
-                                        retStr = tempObj as string;
+                                        retStr = tempObj.ToString();
                                         fieldType = "string";
                                     }
                                     else {
@@ -639,7 +639,7 @@ namespace FMBC_OE.IPPPkg {
                                         fieldType = "datetime";
                                     }
                                     else if (tempObj.GetType() == typeof(CustomFieldTypeEnum)) {
-                                        retStr = tempObj as string;
+                                        retStr = tempObj.ToString();
                                         fieldType = "string";
                                     }
                                     else {
@@ -744,7 +744,7 @@ namespace FMBC_OE.IPPPkg {
                                     retStr = ((DateTime)tempObj).ToString();
                                     fieldType = "datetime";
                                 }
-                                else if (propInfo.PropertyType.BaseType == typeof(Enum)) {
+                                else if (tempObj.GetType().BaseType == typeof(Enum)) {
                                     retStr = ((Enum)tempObj).ToString();
                                     fieldType = "string";
                                 }
