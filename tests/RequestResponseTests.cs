@@ -549,6 +549,10 @@ public class RequestResponseTests
         var c = new Company();
         QBFuncs q = c.Q;
 
+        // a full update is for its own request: the next update is sparse again
+        Assert.True(q.RqNew("update", "Vendor"));
+        Set(q, "SparseUpdate", "false", "Id", c.Vendor, "SyncToken", "0", "DisplayName", "Paper Mill");
+        Execute(q);
         Assert.True(q.RqNew("update", "Customer"));
         Set(q, "Id", c.Customer, "SyncToken", "0", "CompanyName", "Acme");
         Execute(q);

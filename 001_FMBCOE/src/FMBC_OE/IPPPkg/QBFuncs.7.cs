@@ -47,8 +47,8 @@ namespace FMBC_OE.IPPPkg
                         break;
                     case OperationEnum.update:
                         {
-                            ((Preferences)m_currentEntity).sparse = QBFuncs.SparseUpdate;
-                            ((Preferences)m_currentEntity).sparseSpecified = (QBFuncs.SparseUpdate ? true : false);
+                            ((Preferences)m_currentEntity).sparse = SparseUpdate;
+                            ((Preferences)m_currentEntity).sparseSpecified = (SparseUpdate ? true : false);
                             m_currentEntity = dService.Update<Preferences>((Preferences)m_currentEntity);
                         }
                         break;
@@ -719,6 +719,8 @@ namespace FMBC_OE.IPPPkg
             // treats as "use the record count".
             startPos = 1;
             maxResults = -1;
+            // An update is sparse unless its own request says otherwise.
+            SparseUpdate = true;
 
             isQuerying = false;
 

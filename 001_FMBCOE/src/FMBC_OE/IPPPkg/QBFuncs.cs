@@ -36,10 +36,9 @@ namespace FMBC_OE.IPPPkg {
         bool isQuerying;
         bool countingEntities;
         /// <summary>
-        /// Static while the other flags are per instance, so each constructor call resets it to
-        /// true for every instance.
+        /// Per request: true unless the request sets "SparseUpdate" to false.
         /// </summary>
-        public static bool SparseUpdate { get; set; }
+        public bool SparseUpdate { get; set; }
         public string genError = "";
 
         public bool debugSession;
