@@ -198,6 +198,9 @@ public class HostTests : IClassFixture<PluginHostFixture>
 
     [Theory]
     [InlineData("AMTTYPE", "12", kDTText, "12.00")]
+    [InlineData("AMTTYPE", "12.5", kDTText, "12.50")]
+    [InlineData("AMTTYPE", "12.", kDTText, "12.00")]
+    [InlineData("FLOATTYPE", "2.123456", kDTText, "2.12346")]
     [InlineData("DATETYPE", "3/5/2021", kDTText, "2021-3-5")]
     [InlineData("DATETIMETYPE", "3/5/2021 9:04:07", kDTText, "2021-3-5T9:4:7")]
     [InlineData("INTTYPE", "42", kDTText, "42")]

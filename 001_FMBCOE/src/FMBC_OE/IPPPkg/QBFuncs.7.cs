@@ -408,11 +408,11 @@ namespace FMBC_OE.IPPPkg
                             fmFixVal.AssignFixPt(value.GetAsNumber());
                             fmFixVal.SetPrecision(2);
 
-                            // i is the text length and j is the position of the first '.', or -1
-                            // if there is none. These decide how many zeros to append so the
-                            // amount shows two decimals.
-                            int i = value.GetAsText().GetString().Length;
-                            int j = value.GetAsText().GetString().IndexOf('.', 0);
+                            // i is the length of the rounded amount's text and j the position of
+                            // its '.', or -1 if there is none. These decide how many zeros to
+                            // append to that text so the amount shows two decimals.
+                            int i = fmFixVal.AsFloat().ToString().Length;
+                            int j = fmFixVal.AsFloat().ToString().IndexOf('.', 0);
 
                             if (j == -1)
                             {
@@ -426,11 +426,10 @@ namespace FMBC_OE.IPPPkg
                                 // taken.
                                 retVal = string.Format("{0}00", fmFixVal.AsFloat().ToString());
                             }
-                            else if ((j == i - 1))
+                            else if ((j == i - 2))
                             {
-                                // If the dot has fewer than two digits after it, a single "0" is
-                                // appended. This relies on the float text having one decimal when
-                                // the input had one, as 12.5 becomes "12.50".
+                                // If the dot has one digit after it, a single "0" is appended, as
+                                // 12.5 becomes "12.50".
                                 retVal = string.Format("{0}0", fmFixVal.AsFloat().ToString());
                             }
                             else
@@ -527,11 +526,10 @@ namespace FMBC_OE.IPPPkg
                             }
                             fmx.FixPt fmFixVal = new fmx.FixPt();
                             fmFixVal.AssignFixPt(value.GetAsNumber());
-                            // With j no more than i + 3, which holds for any position inside the
-                            // text, this test always passes. The two-decimal branch and its
-                            // 9.999999999e07 limit therefore always apply, and the five-decimal
-                            // branch is never reached.
-                            if (i >= j - 3) //If there are at least 3 decimal points of precision already, then lowering precision will just round to 3 places at most.
+                            // i - j is the number of decimals given. Fewer than three take the
+                            // two-decimal branch and its 9.999999999e07 limit; three or more keep
+                            // five decimals.
+                            if (i - j < 3) //With at most 2 decimal places, rounding to 2 places loses nothing.
                             {
                                 fmFixVal.SetPrecision(2);
                                 if (Math.Abs(fmFixVal.AsFloat()) > 9.999999999e07)
@@ -597,13 +595,14 @@ namespace FMBC_OE.IPPPkg
             }
             catch (COMException e)
             {
-                // Failures are returned as the exception message in place of a formatted value, so
-                // callers cannot tell an error from data by the return type alone.
-                retVal = e.Message;
+                // A failure answers the error marker, and genError holds the exception message.
+                SetError(ref genError, new FMBOError(e.Message, e.Source, "Exception", -990), "Error formatting the value");
+                retVal = "!!ERROR!!";
             }
             catch (Exception e)
             {
-                retVal = e.Message;
+                SetError(ref genError, new FMBOError(e.Message, e.Source, "Exception", -990), "Error formatting the value");
+                retVal = "!!ERROR!!";
             }
 
             return retVal;
