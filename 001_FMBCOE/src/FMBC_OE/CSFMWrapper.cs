@@ -540,21 +540,21 @@ namespace FMBC_OE
                 Locale fmLocale;
                 fmLocale = new Locale(Locale.localeType.kType_System);
                 // If the parameter check fails, fieldType stays empty and the error text falls
-                // through to the default text branch. Decimal kinds are returned as text rather
-                // than numbers.
+                // through to the default text branch. Decimal kinds, and long values that may not
+                // fit the Int32 a host number is built from here, are returned as text.
                 switch (fieldType)
                 {
                     case "string":
                     case "double":
                     case "float":
                     case "decimal":
+                    case "long":
                         {
                             Text retText = new Text(retString);
                             outData.SetAsText(retText, fmLocale);
                         }
                         break;
                     case "int":
-                    case "long":
                     case "short":
                         {
                             // Integer kinds go through Int32 conversion. Text that does not parse
@@ -1181,10 +1181,12 @@ namespace FMBC_OE
                         // The manifest name is the default namespace plus "Resources." plus the
                         // file name. A name not embedded under exactly that key yields a null
                         // stream, and CopyTo then throws.
-                        inStream = Current.GetManifestResourceStream("FMBC_OE.Resources." + s);
-                        outStream = System.IO.File.Create(filepath);
-                        inStream.CopyTo(outStream);
-                        outStream.Close();
+                        // Both streams are closed even when the copy throws.
+                        using (inStream = Current.GetManifestResourceStream("FMBC_OE.Resources." + s))
+                        using (outStream = System.IO.File.Create(filepath))
+                        {
+                            inStream.CopyTo(outStream);
+                        }
                         // The creation time is stamped with m_dtDllReleaseDate to mark which
                         // bundle the copy came from.
                         System.IO.File.SetCreationTime(filepath, m_dtDllReleaseDate);
@@ -1198,10 +1200,11 @@ namespace FMBC_OE
                         if (System.IO.File.GetCreationTime(filepath) < m_dtDllReleaseDate)
                         {
                             System.IO.File.Delete(filepath);
-                            inStream = Current.GetManifestResourceStream("FMBC_OE.Resources." + s);
-                            outStream = System.IO.File.OpenWrite(filepath);
-                            inStream.CopyTo(outStream);
-                            outStream.Close();
+                            using (inStream = Current.GetManifestResourceStream("FMBC_OE.Resources." + s))
+                            using (outStream = System.IO.File.OpenWrite(filepath))
+                            {
+                                inStream.CopyTo(outStream);
+                            }
                             System.IO.File.SetCreationTime(filepath, m_dtDllReleaseDate);
                         }
                     }
