@@ -328,11 +328,11 @@ namespace fmx
 
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
         [ComVisible(true)]
-        public static unsafe extern short FM_ExprEnv_RegisterExternalFunction(ref QuadChar piid, short functionID, ref Text fname, ref Text fprototype, short mina, short maxa, uint flags, IntPtr functionPtr, ref fmxcpt x);
+        public static unsafe extern short FM_ExprEnv_RegisterExternalFunction(IntPtr piid, short functionID, IntPtr fname, IntPtr fprototype, short mina, short maxa, uint flags, IntPtr functionPtr, ref fmxcpt x);
 
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern short FM_ExprEnv_UnRegisterExternalFunction(ref QuadChar piid, short functionID, ref fmxcpt x);
+        public static unsafe extern short FM_ExprEnv_UnRegisterExternalFunction(IntPtr piid, short functionID, ref fmxcpt x);
 
 
         public IntPtr Evaluate (ref Text expression, ref Data result)
@@ -352,7 +352,7 @@ namespace fmx
         {
             fmxcpt x = new fmxcpt();
              
-            return FM_ExprEnv_RegisterExternalFunction(ref pluginId, functionId, ref functionName, ref functionPrototype, minArgs, maxArgs, typeFlags, funcPtr,  ref x);
+            return FM_ExprEnv_RegisterExternalFunction(pluginId.ptr, functionId, functionName.ptr, functionPrototype.ptr, minArgs, maxArgs, typeFlags, funcPtr,  ref x);
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace fmx
         public static short UnRegisterExternalFunction(ref QuadChar pluginId, short functionId)
         {
             fmxcpt x = new fmxcpt();
-            return FM_ExprEnv_UnRegisterExternalFunction(ref pluginId, functionId, ref x);
+            return FM_ExprEnv_UnRegisterExternalFunction(pluginId.ptr, functionId, ref x);
         }
 
 
