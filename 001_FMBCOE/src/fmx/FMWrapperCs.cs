@@ -196,22 +196,22 @@ namespace fmx
 
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern bool FM_QuadChar_operatorEQ(ref QuadChar qc, ref QuadChar val, ref fmxcpt _x);
+        public static unsafe extern bool FM_QuadChar_operatorEQ(IntPtr qc, IntPtr val, ref fmxcpt _x);
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern bool FM_QuadChar_operatorNE(ref QuadChar qc, ref QuadChar val, ref fmxcpt _x);
+        public static unsafe extern bool FM_QuadChar_operatorNE(IntPtr qc, IntPtr val, ref fmxcpt _x);
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern bool FM_QuadChar_operatorLT(ref QuadChar qc, ref QuadChar val, ref fmxcpt _x);
+        public static unsafe extern bool FM_QuadChar_operatorLT(IntPtr qc, IntPtr val, ref fmxcpt _x);
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern bool FM_QuadChar_operatorLE(ref QuadChar qc, ref QuadChar val, ref fmxcpt _x);
+        public static unsafe extern bool FM_QuadChar_operatorLE(IntPtr qc, IntPtr val, ref fmxcpt _x);
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern bool FM_QuadChar_operatorGT(ref QuadChar qc, ref QuadChar val, ref fmxcpt _x);
+        public static unsafe extern bool FM_QuadChar_operatorGT(IntPtr qc, IntPtr val, ref fmxcpt _x);
         [DllImport("FMWrapper.dll")]
         [ComVisible(true)]
-        public static unsafe extern bool FM_QuadChar_operatorGE(ref QuadChar qc, ref QuadChar val, ref fmxcpt _x);
+        public static unsafe extern bool FM_QuadChar_operatorGE(IntPtr qc, IntPtr val, ref fmxcpt _x);
 
 
         public QuadChar(byte ch0, byte ch1, byte ch2, byte ch3)
@@ -242,39 +242,44 @@ namespace fmx
         }
 
         /// <summary>
-        /// The comparison is done by native code, not by managed reference equality. Equals and
-        /// GetHashCode below stay with the base object behaviour, so == and Equals can disagree for
-        /// two separate wrappers.
+        /// The comparison is done by native code on the two handles, not by managed reference
+        /// equality; with == and != a null operand equals only null. Equals and GetHashCode below
+        /// stay with the base object behaviour, so == and Equals can disagree for two separate
+        /// wrappers.
         /// </summary>
         public static Boolean operator ==(QuadChar a, QuadChar b)
         {
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return ReferenceEquals(a, b);
             fmxcpt x = new fmxcpt();
-            return FM_QuadChar_operatorEQ(ref a, ref b, ref x);
+            return FM_QuadChar_operatorEQ(a.ptr, b.ptr, ref x);
         }
         public static Boolean operator !=(QuadChar a, QuadChar b)
         {
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return !ReferenceEquals(a, b);
             fmxcpt x = new fmxcpt();
-            return FM_QuadChar_operatorNE(ref a, ref b, ref x);
+            return FM_QuadChar_operatorNE(a.ptr, b.ptr, ref x);
         }
         public static Boolean operator <(QuadChar a, QuadChar b)
         {
             fmxcpt x = new fmxcpt();
-            return FM_QuadChar_operatorLT(ref a, ref b, ref x);
+            return FM_QuadChar_operatorLT(a.ptr, b.ptr, ref x);
         }
         public static Boolean operator <=(QuadChar a, QuadChar b)
         {
             fmxcpt x = new fmxcpt();
-            return FM_QuadChar_operatorLE(ref a, ref b, ref x);
+            return FM_QuadChar_operatorLE(a.ptr, b.ptr, ref x);
         }
         public static Boolean operator >(QuadChar a, QuadChar b)
         {
             fmxcpt x = new fmxcpt();
-            return FM_QuadChar_operatorGT(ref a, ref b, ref x);
+            return FM_QuadChar_operatorGT(a.ptr, b.ptr, ref x);
         }
         public static Boolean operator >=(QuadChar a, QuadChar b)
         {
             fmxcpt x = new fmxcpt();
-            return FM_QuadChar_operatorGE(ref a, ref b, ref x);
+            return FM_QuadChar_operatorGE(a.ptr, b.ptr, ref x);
         }
 
 
