@@ -327,10 +327,10 @@ namespace fmx
     public static extern CharacterStyle FM_CharacterStyle_operatorAS(System.IntPtr ptr, ref CharacterStyle style, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
-    public static extern Boolean FM_CharacterStyle_operatorEQ(System.IntPtr ptr, ref CharacterStyle compareTo, ref fmxcpt x);
+    public static extern Boolean FM_CharacterStyle_operatorEQ(System.IntPtr ptr, System.IntPtr compareTo, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
-    public static extern Boolean FM_CharacterStyle_operatorNE(System.IntPtr ptr, ref CharacterStyle compareTo, ref fmxcpt x);
+    public static extern Boolean FM_CharacterStyle_operatorNE(System.IntPtr ptr, System.IntPtr compareTo, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
     public static extern void FM_CharacterStyle_Delete(System.IntPtr ptr, ref fmxcpt x);
@@ -522,22 +522,26 @@ namespace fmx
       return _m_result;
     }
     /// <summary>
-    /// Equality is decided by the native side. The handle comes from a, and b is passed by
-    /// reference as a whole wrapper.
+    /// Equality is decided by the native side from the handles of a and b. A null operand equals
+    /// only null.
     /// </summary>
     public static Boolean operator==(CharacterStyle a, CharacterStyle b)
     {
+      if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+        return ReferenceEquals(a, b);
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_operatorEQ(a.ptr,ref b,ref x);
+      Boolean _m_result = FM_CharacterStyle_operatorEQ(a.ptr,b.ptr,ref x);
       return _m_result;
     }
     /// <summary>
-    /// Answered by its own native call rather than by negating ==.
+    /// Answered by its own native call rather than by negating ==, except for a null operand.
     /// </summary>
     public static Boolean operator!=(CharacterStyle a, CharacterStyle b)
     {
+      if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+        return !ReferenceEquals(a, b);
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_operatorNE(a.ptr,ref b,ref x);
+      Boolean _m_result = FM_CharacterStyle_operatorNE(a.ptr,b.ptr,ref x);
       return _m_result;
     }
     /// <summary>
