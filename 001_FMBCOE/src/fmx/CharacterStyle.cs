@@ -132,10 +132,10 @@ namespace fmx
       public static extern UInt16 FM_Color_GetAlphaUpsample(System.IntPtr ptr, ref fmxcpt x);
       [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
       [ComVisible(true)]
-      public static extern CharacterStyle.Color FM_Color_White();
+      public static extern System.IntPtr FM_Color_White();
       [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
       [ComVisible(true)]
-      public static extern CharacterStyle.Color FM_Color_Black();
+      public static extern System.IntPtr FM_Color_Black();
       [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
       [ComVisible(true)]
       public static extern System.IntPtr FM_Color_Constructor1(ref fmxcpt x);
@@ -203,14 +203,14 @@ namespace fmx
       }
 
       /// <summary>
-      /// White and Black come directly from native calls and return wrapper objects. No constructor
-      /// runs on the managed side.
+      /// White and Black wrap the native side's colour through the IntPtr constructor, which gives
+      /// each wrapper its own copy.
       /// </summary>
       public static CharacterStyle.Color White() {
-        return FM_Color_White();
+        return new CharacterStyle.Color(FM_Color_White());
       }
       public static CharacterStyle.Color Black() {
-        return FM_Color_Black();
+        return new CharacterStyle.Color(FM_Color_Black());
       }
 
       public Color() {
@@ -309,19 +309,19 @@ namespace fmx
     public static extern UInt16 FM_CharacterStyle_GetSize(System.IntPtr ptr, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
-    public static extern void FM_CharacterStyle_SetColor(System.IntPtr ptr, CharacterStyle.Color color, ref fmxcpt x);
+    public static extern void FM_CharacterStyle_SetColor(System.IntPtr ptr, System.IntPtr color, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
-    public static extern CharacterStyle.Color FM_CharacterStyle_GetColor(System.IntPtr ptr, ref fmxcpt x);
+    public static extern System.IntPtr FM_CharacterStyle_GetColor(System.IntPtr ptr, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
     public static extern System.IntPtr FM_CharacterStyle_Constructor1(ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
-    public static extern System.IntPtr FM_CharacterStyle_Constructor2(UInt16 font, UInt16 face, UInt16 size, ref CharacterStyle.Color color, ref fmxcpt x);
+    public static extern System.IntPtr FM_CharacterStyle_Constructor2(UInt16 font, UInt16 face, UInt16 size, System.IntPtr color, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
-    public static extern System.IntPtr FM_CharacterStyle_Constructor3(ref CharacterStyle style, ref fmxcpt x);
+    public static extern System.IntPtr FM_CharacterStyle_Constructor3(System.IntPtr style, ref fmxcpt x);
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
     [ComVisible(true)]
     public static extern CharacterStyle FM_CharacterStyle_operatorAS(System.IntPtr ptr, ref CharacterStyle style, ref fmxcpt x);
@@ -354,7 +354,7 @@ namespace fmx
     /// </summary>
     public CharacterStyle(UInt16 font, UInt16 face, UInt16 size, CharacterStyle.Color color) {
       fmxcpt x = new fmxcpt();
-      ptr = FM_CharacterStyle_Constructor2(font,face,size,ref color,ref x);
+      ptr = FM_CharacterStyle_Constructor2(font,face,size,color.ptr,ref x);
     }
     /// <summary>
     /// Builds a new native style through FM_CharacterStyle_Constructor3 from the given style. The
@@ -362,7 +362,7 @@ namespace fmx
     /// </summary>
     public CharacterStyle(CharacterStyle style) {
       fmxcpt x = new fmxcpt();
-      ptr = FM_CharacterStyle_Constructor3(ref style,ref x);
+      ptr = FM_CharacterStyle_Constructor3(style.ptr,ref x);
     }
 
     /// <summary>
@@ -507,18 +507,19 @@ namespace fmx
       return _m_result;
     }
     /// <summary>
-    /// Hands the colour wrapper to the native side as a whole object, not just its ptr.
+    /// Hands the colour's native handle to the native side.
     /// </summary>
     public void SetColor(CharacterStyle.Color color) {
       fmxcpt x = new fmxcpt();
-      FM_CharacterStyle_SetColor(ptr,color,ref x);
+      FM_CharacterStyle_SetColor(ptr,color.ptr,ref x);
     }
     /// <summary>
-    /// Returns the colour as the native side gives it back for this style.
+    /// Returns a copy, made by the colour's IntPtr constructor, of the colour the native side gives
+    /// back for this style.
     /// </summary>
     public CharacterStyle.Color GetColor() {
       fmxcpt x = new fmxcpt();
-      CharacterStyle.Color _m_result = FM_CharacterStyle_GetColor(ptr,ref x);
+      CharacterStyle.Color _m_result = new CharacterStyle.Color(FM_CharacterStyle_GetColor(ptr,ref x));
       return _m_result;
     }
     /// <summary>
