@@ -405,7 +405,7 @@ namespace fmx
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_Locale_Constructor1(int inputType,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_Locale_Constructor2(ref Locale locale,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_Locale_Constructor2(System.IntPtr locale,ref fmxcpt x);
 
 		/// <summary>
 		/// All three overrides defer to object, so equality is by reference: two Locale wrappers of
@@ -438,14 +438,14 @@ namespace fmx
 		}
 
 		/// <summary>
-		/// The managed reference to the source wrapper is passed by ref, not copy.ptr. A null copy
-		/// is therefore not caught on the managed side.
+		/// The native side copies the locale behind copy.ptr. A null copy throws on reading .ptr,
+		/// before the native call is made.
 		/// </summary>
 		public Locale(fmx.Locale copy)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			ptr = Locale.FM_Locale_Constructor2(ref copy,ref _x);
+			ptr = Locale.FM_Locale_Constructor2(copy.ptr,ref _x);
 		}
 
     }
