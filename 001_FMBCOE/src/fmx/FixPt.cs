@@ -12,7 +12,7 @@ namespace fmx {
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern nint    /*FixPt*/ FM_FixPt_Constructor1(int val, int precision, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern nint    /* FixPt*/ FM_FixPt_Constructor2(int val, ref FixPt precisionExample, ref fmxcpt x);
+        public static extern nint    /* FixPt*/ FM_FixPt_Constructor2(int val, nint /*FixPt*/ precisionExample, ref fmxcpt x);
 
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern bool		FM_FixPt_AssignInt(nint self, int that, ref fmxcpt x);
@@ -59,7 +59,7 @@ namespace fmx {
         public FixPt(int val, FixPt precExample) /* FM_FixPt_Constructor2 */
         {
             fmxcpt x = new fmxcpt();
-            ptr = FM_FixPt_Constructor2(val, ref precExample, ref x);
+            ptr = FM_FixPt_Constructor2(val, precExample.ptr, ref x);
         }
 
         /// <summary>
