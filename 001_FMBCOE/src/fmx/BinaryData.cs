@@ -21,7 +21,7 @@ public class BinaryData
     
     [ComVisible(true)]
     [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr FM_BinaryData_Constructor2(ref BinaryData sourceData, 
+    public static extern IntPtr FM_BinaryData_Constructor2(IntPtr sourceData, 
         ref fmxcpt _x);
     
     /// <summary>
@@ -30,12 +30,12 @@ public class BinaryData
     /// </summary>
     [ComVisible(true)]
     [DllImport("FMWrapper.dll", EntryPoint = "FM_BinaryData_Constructor3", CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr FM_BinaryData_Constructor3IntPtr(ref Text name, uint amount, 
+    public static extern IntPtr FM_BinaryData_Constructor3IntPtr(IntPtr name, uint amount, 
         IntPtr buffer, ref fmxcpt _x);
     
     [ComVisible(true)]
     [DllImport("FMWrapper.dll", EntryPoint = "FM_BinaryData_Constructor3", CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr FM_BinaryData_Constructor3Byte(ref Text name, uint amount, 
+    public static extern IntPtr FM_BinaryData_Constructor3Byte(IntPtr name, uint amount, 
         byte[] buffer, ref fmxcpt _x);
 
     [ComVisible(true)]
@@ -124,21 +124,21 @@ public class BinaryData
     public BinaryData(BinaryData source)
     {
         fmxcpt x = new fmxcpt();
-        ptr = FM_BinaryData_Constructor2(ref source, ref x);
+        ptr = FM_BinaryData_Constructor2(source.ptr, ref x);
         return;        
     }
 
     public BinaryData(Text name, uint size, IntPtr buffer)
     {
         fmxcpt x = new fmxcpt();
-        ptr = FM_BinaryData_Constructor3IntPtr(ref name, size, buffer, ref x);
+        ptr = FM_BinaryData_Constructor3IntPtr(name.ptr, size, buffer, ref x);
         return;
     }
 
     public BinaryData(Text name, uint size, Byte[] buffer)
     {
         fmxcpt x = new fmxcpt();
-        ptr = FM_BinaryData_Constructor3Byte(ref name, size, buffer, ref x);
+        ptr = FM_BinaryData_Constructor3Byte(name.ptr, size, buffer, ref x);
         return;
     }
 
