@@ -174,7 +174,8 @@ public class BinaryData
     public QuadChar GetTypeAsQuadCharAt(int index)
     {
         fmxcpt x = new fmxcpt();
-        IntPtr p = new IntPtr();
+        // The native side writes the type into an existing QuadChar, so one is made first.
+        IntPtr p = new QuadChar().ptr;
         FM_BinaryData_GetType(ptr, index, p, ref x);
         return new QuadChar(p);
     }
