@@ -12,6 +12,12 @@ public class BinaryData
     public IntPtr ptr;
 
     /// <summary>
+    /// Set by the constructors that create the native object through the bridge; only such an
+    /// object is deleted by the finalizer, not a handle adopted by BinaryData(IntPtr).
+    /// </summary>
+    private bool owned;
+
+    /// <summary>
     /// Every import uses Cdecl, which has to match how FMWrapper.dll exports these functions, or
     /// the stack is left unbalanced after each call.
     /// </summary>
@@ -118,6 +124,7 @@ public class BinaryData
         // into it.
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor1(ref x);
+        owned = true;
         return;
     }
 	
@@ -125,6 +132,7 @@ public class BinaryData
     {
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor2(source.ptr, ref x);
+        owned = true;
         return;        
     }
 
@@ -132,6 +140,7 @@ public class BinaryData
     {
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor3IntPtr(name.ptr, size, buffer, ref x);
+        owned = true;
         return;
     }
 
@@ -139,6 +148,7 @@ public class BinaryData
     {
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor3Byte(name.ptr, size, buffer, ref x);
+        owned = true;
         return;
     }
 
@@ -231,6 +241,11 @@ public class BinaryData
 
     ~BinaryData()
     {
+        if (owned)
+        {
+            fmxcpt x = new fmxcpt();
+            FM_BinaryData_Delete(ptr, ref x);
+        }
     }
 
     public short GetFNAMData(Text filepathlist)
