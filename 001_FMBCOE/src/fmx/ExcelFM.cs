@@ -20,7 +20,7 @@ namespace fmx
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor1(ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor2(ushort dateString,ulong dateLength,ref IntPtr intl,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor2(ushort[] dateString,ulong dateLength,ref IntPtr intl,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor3(ref IntPtr dateText,ref IntPtr intl,ref fmxcpt x);
@@ -120,10 +120,10 @@ namespace fmx
 		}
 
 		/// <summary>
-		/// dateString is passed as a single ushort, next to a separate ulong length, exactly as the
-		/// imported signature declares.
+		/// dateString holds the date text's UTF-16 units and goes to the native side as a pointer to
+		/// the first of them; dateLength says how many to read.
 		/// </summary>
-		public DateTime(ushort dateString,ulong dateLength,fmx.Locale intl)
+		public DateTime(ushort[] dateString,ulong dateLength,fmx.Locale intl)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
