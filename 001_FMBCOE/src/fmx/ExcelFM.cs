@@ -11,8 +11,8 @@ namespace fmx
     public class DateTime
     {
 		/// <summary>
-		/// The field is public and passed by ref in several calls, so the native side receives the
-		/// address of this field rather than a copy of the handle.
+		/// The field is public, and calls that take another date-time pass that wrapper's ptr, the
+		/// native handle itself.
 		/// </summary>
 		public IntPtr ptr;
 
@@ -20,10 +20,10 @@ namespace fmx
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor1(ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor2(ushort[] dateString,ulong dateLength,ref IntPtr intl,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor2(ushort[] dateString,ulong dateLength,System.IntPtr intl,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor3(ref IntPtr dateText,ref IntPtr intl,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.IntPtr FM_DateTime_Constructor3(System.IntPtr dateText,System.IntPtr intl,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern bool FM_DateTime_IsLeapYear(System.IntPtr self,ref fmxcpt x);
@@ -41,31 +41,31 @@ namespace fmx
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_Now(System.IntPtr self,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetDate(System.IntPtr self,ref IntPtr datetime,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetDate(System.IntPtr self,System.IntPtr datetime,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedDate1(System.IntPtr self,System.Int16 month,System.Int16 day,System.Int16 year,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedDate2(System.IntPtr self,ref IntPtr year,ref IntPtr month,ref IntPtr day,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedDate2(System.IntPtr self,System.IntPtr year,System.IntPtr month,System.IntPtr day,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetDaysSinceEpoch(System.IntPtr self,System.Int64 days,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetTime(System.IntPtr self,ref IntPtr datetime,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetTime(System.IntPtr self,System.IntPtr datetime,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedTime1(System.IntPtr self,System.Int64 hour,System.Int16 minute,System.Int16 sec,int usec,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedTime2(System.IntPtr self,ref IntPtr hour,ref IntPtr minute,ref IntPtr sec,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_SetNormalizedTime2(System.IntPtr self,System.IntPtr hour,System.IntPtr minute,System.IntPtr sec,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetSecsSinceMidnight(System.IntPtr self,ref IntPtr secs,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetSecsSinceMidnight(System.IntPtr self,System.IntPtr secs,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetSecondsSinceEpoch(System.IntPtr self,ref IntPtr seconds,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_SetSecondsSinceEpoch(System.IntPtr self,System.IntPtr seconds,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int16 FM_DateTime_GetYear(System.IntPtr self,ref fmxcpt x);
@@ -92,13 +92,13 @@ namespace fmx
 		[System.Runtime.InteropServices.ComVisible(true)]public static extern System.Int32 FM_DateTime_GetUSec(System.IntPtr self,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSeconds(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSeconds(System.IntPtr self,System.IntPtr results,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecsSinceMidnight(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecsSinceMidnight(System.IntPtr self,System.IntPtr results,ref fmxcpt x);
 
 		[System.Runtime.InteropServices.DllImport("FMWrapper.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecondsSinceEpoch(System.IntPtr self,ref IntPtr results,ref fmxcpt x);
+		[System.Runtime.InteropServices.ComVisible(true)]public static extern void FM_DateTime_GetSecondsSinceEpoch(System.IntPtr self,System.IntPtr results,ref fmxcpt x);
 
 		/// <summary>
 		/// Adopts an existing native handle, such as one Data returns, without creating a new object.
@@ -127,18 +127,18 @@ namespace fmx
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			ptr = DateTime.FM_DateTime_Constructor2(dateString,dateLength,ref intl.ptr,ref _x);
+			ptr = DateTime.FM_DateTime_Constructor2(dateString,dateLength,intl.ptr,ref _x);
 		}
 
 		/// <summary>
-		/// Both dateText.ptr and intl.ptr are passed by ref, so neither argument may be null.
-		/// Reading .ptr on a null wrapper throws before the native call is made.
+		/// dateText.ptr and intl.ptr are passed, so neither argument may be null. Reading .ptr on a
+		/// null wrapper throws before the native call is made.
 		/// </summary>
 		public DateTime(fmx.Text dateText,fmx.Locale intl)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			ptr = DateTime.FM_DateTime_Constructor3(ref dateText.ptr,ref intl.ptr,ref _x);
+			ptr = DateTime.FM_DateTime_Constructor3(dateText.ptr,intl.ptr,ref _x);
 		}
 
 		public bool IsLeapYear()
@@ -183,13 +183,13 @@ namespace fmx
 
 		/// <summary>
 		/// Reads from another wrapper's handle. That wrapper must already be constructed, and its
-		/// ptr field is passed by reference.
+		/// ptr is passed.
 		/// </summary>
 		public void SetDate(fmx.DateTime datetime)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetDate(this.ptr,ref datetime.ptr,ref _x);
+			DateTime.FM_DateTime_SetDate(this.ptr,datetime.ptr,ref _x);
 			return;
 		}
 
@@ -226,7 +226,7 @@ namespace fmx
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedDate2(this.ptr,ref fxptYear,ref fxptMonth,ref fxptDay,ref _x);
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedDate2(this.ptr,fxptYear,fxptMonth,fxptDay,ref _x);
 			return _tempFMLvalRetVal;
 		}
 
@@ -243,37 +243,35 @@ namespace fmx
 		}
 
 		/// <summary>
-		/// The IntPtr is a native handle, passed by reference to the address of this local copy.
-		/// Reassigning the caller's variable afterwards has no effect here.
+		/// The IntPtr is a native handle, passed as it is.
 		/// </summary>
 		public void SetTime(System.IntPtr datetime)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetTime(this.ptr,ref datetime,ref _x);
+			DateTime.FM_DateTime_SetTime(this.ptr,datetime,ref _x);
 			return;
 		}
 
 		/// <summary>
-		/// Hour, minute and second are native handles, not numeric values. Each is passed by
-		/// reference to its local parameter copy.
+		/// Hour, minute and second are native handles, not numeric values. Each is passed as it is.
 		/// </summary>
 		public System.Int16 SetNormalizedTime(System.IntPtr hour,System.IntPtr minute,System.IntPtr second)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedTime2(this.ptr,ref hour,ref minute,ref second,ref _x);
+			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedTime2(this.ptr,hour,minute,second,ref _x);
 			return _tempFMLvalRetVal;
 		}
 
 		/// <summary>
-		/// fxptSecs is a native handle passed by reference, not a count of seconds.
+		/// fxptSecs is a native handle, not a count of seconds.
 		/// </summary>
 		public void SetSecsSinceMidnight(System.IntPtr fxptSecs)
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetSecsSinceMidnight(this.ptr,ref fxptSecs,ref _x);
+			DateTime.FM_DateTime_SetSecsSinceMidnight(this.ptr,fxptSecs,ref _x);
 			return;
 		}
 
@@ -281,7 +279,7 @@ namespace fmx
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetSecondsSinceEpoch(this.ptr,ref fxptSecs,ref _x);
+			DateTime.FM_DateTime_SetSecondsSinceEpoch(this.ptr,fxptSecs,ref _x);
 			return;
 		}
 
@@ -361,7 +359,7 @@ namespace fmx
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_GetSeconds(this.ptr,ref fxptResults,ref _x);
+			DateTime.FM_DateTime_GetSeconds(this.ptr,fxptResults,ref _x);
 			return;
 		}
 
@@ -369,7 +367,7 @@ namespace fmx
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_GetSecsSinceMidnight(this.ptr,ref fxptResults,ref _x);
+			DateTime.FM_DateTime_GetSecsSinceMidnight(this.ptr,fxptResults,ref _x);
 			return;
 		}
 
@@ -377,15 +375,15 @@ namespace fmx
 		{
 			fmxcpt _x;
 			_x = new fmxcpt();
-			DateTime.FM_DateTime_GetSecondsSinceEpoch(this.ptr,ref fxptResults,ref _x);
+			DateTime.FM_DateTime_GetSecondsSinceEpoch(this.ptr,fxptResults,ref _x);
 			return;
 		}
 
     }
 
     /// <summary>
-    /// Managed handle over a native locale. ptr is set only by the constructors and is passed by
-    /// reference into DateTime's constructors.
+    /// Managed handle over a native locale. ptr is set only by the constructors and is passed into
+    /// DateTime's constructors.
     /// </summary>
     public class Locale
     {
