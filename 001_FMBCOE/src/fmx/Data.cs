@@ -50,9 +50,9 @@ namespace fmx {
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern bool     FM_Data_GetAsBoolean(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern BinaryData  FM_Data_GetBinaryData(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint        FM_Data_GetBinaryData(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
-        public static extern Locale     FM_Data_GetLocale(nint /*Data*/ d, ref fmxcpt x);
+        public static extern nint       FM_Data_GetLocale(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
         public static extern DataType     FM_Data_GetNativeType(nint /*Data*/ d, ref fmxcpt x);
         [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl), ComVisible(true)]
@@ -178,14 +178,14 @@ namespace fmx {
       public BinaryData GetBinaryData()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetBinaryData(ptr, ref x);
+          return new BinaryData(FM_Data_GetBinaryData(ptr, ref x));
       }
 
       /* These methods return the default locale and native type of Data. */
       public Locale GetLocale()
       {
           fmxcpt x = new fmxcpt();
-          return FM_Data_GetLocale(ptr, ref x);
+          return new Locale(FM_Data_GetLocale(ptr, ref x));
       }
 
       public DataType GetNativeType()

@@ -436,6 +436,14 @@ namespace fmx
 		}
 
 		/// <summary>
+		/// Adopts an existing native handle, such as one Data returns, without creating a new object.
+		/// </summary>
+		public Locale(IntPtr p)
+		{
+			ptr = p;
+		}
+
+		/// <summary>
 		/// The native side copies the locale behind copy.ptr. A null copy throws on reading .ptr,
 		/// before the native call is made.
 		/// </summary>
