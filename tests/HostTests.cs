@@ -218,6 +218,15 @@ public class HostTests : IClassFixture<PluginHostFixture>
         Assert.Equal(expected, CSFMWrapper.qbFuncs.FormatInputString(format, ref data));
     }
 
+    [Fact]
+    public void SetAsText_WithoutAText_AnswersAFailedStatus()
+    {
+        // Every function hands its answer to the host through SetAsText; a failure there must not
+        // read as the success status 0.
+        fmx.Data data = new fmx.Data(FM_Data_Constructor1(ref x));
+        Assert.NotEqual(0, data.SetAsText(null, new fmx.Locale(fmx.Locale.localeType.kType_System)));
+    }
+
     // ---- the host's part ----
 
     private static string GetString(byte which)

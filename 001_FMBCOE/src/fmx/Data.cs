@@ -218,20 +218,21 @@ namespace fmx {
       {
           fmxcpt x = new fmxcpt();
 
-          // Stays 0 if the native call throws, so a caller cannot tell a thrown failure from a
-          // zero status.
+          // Holds the native status, or -1 if the call throws, so a thrown failure never reads as
+          // the success status 0.
           short result = 0;
           try
           {
               // Locale is cast explicitly to nint; a null textData or sourceLocale throws before
-              // the native call, and that exception is swallowed by the catch below.
+              // the native call, and the catch below turns that exception into a failed status.
               result = FM_Data_SetAsText(ptr, textData.ptr, (nint)(sourceLocale.ptr), nativeType, ref x);
           }
           catch (System.Exception e)
           {
-              // The message is captured but not used, so the exception stops here and only the
-              // status returned to the caller remains.
+              // The message is captured but not used, so the exception stops here and the caller
+              // sees the failure only as the status -1.
               string ls = e.Message.ToString();
+              result = -1;
           }
 
           return result;
