@@ -111,6 +111,8 @@ namespace fmx
             // existing handle.
             this.ptr = FM_Text_Constructor1(ref x);
             FM_Text_Assign(this.ptr, ptr, Encoding.kEncoding_Native, ref x);
+            // The native side keeps its own copy of the characters, so the ANSI copy is freed.
+            Marshal.FreeHGlobal(ptr);
         }
 
         /// <summary>
@@ -123,6 +125,7 @@ namespace fmx
             // constructor or the host first.
             IntPtr ptr = Marshal.StringToHGlobalAnsi(s);
             FM_Text_Assign(this.ptr, ptr, Encoding.kEncoding_Native, ref x);
+            Marshal.FreeHGlobal(ptr);
             // The result is 0 whatever the native call reports, because the exception record is
             // not examined.
             return 0;
@@ -139,6 +142,7 @@ namespace fmx
             // has no equivalent in the ANSI code page used by Assign.
             IntPtr ptr = Marshal.StringToHGlobalUni(s);
             FM_Text_AssignUnicode(this.ptr, ptr, ref x);
+            Marshal.FreeHGlobal(ptr);
             return 0;
         }
 
