@@ -126,9 +126,9 @@ namespace fmx
             IntPtr ptr = Marshal.StringToHGlobalAnsi(s);
             FM_Text_Assign(this.ptr, ptr, Encoding.kEncoding_Native, ref x);
             Marshal.FreeHGlobal(ptr);
-            // The result is 0 whatever the native call reports, because the exception record is
-            // not examined.
-            return 0;
+            // The result is the code the native call reports in the exception record, 0 when it
+            // succeeds.
+            return x.m_code;
         }
 
 
@@ -143,7 +143,7 @@ namespace fmx
             IntPtr ptr = Marshal.StringToHGlobalUni(s);
             FM_Text_AssignUnicode(this.ptr, ptr, ref x);
             Marshal.FreeHGlobal(ptr);
-            return 0;
+            return x.m_code;
         }
 
         /// <summary>
