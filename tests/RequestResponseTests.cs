@@ -6,7 +6,7 @@ using FMBC_OE.IPPPkg;
 using Xunit;
 
 /// <summary>
-/// The request/response jobs through QBFuncs (issue 3) against the SDK stand-in's in-process
+/// The request/response jobs through QBFuncs against the SDK stand-in's in-process
 /// company data service: RqNew, RqSetFieldData, RqAddRelatedRecord / RqCloseRelatedRecord,
 /// RqExecute, RsOpenFirstRecord / RsOpenNextRecord, RsGetFieldData, the related-record walk,
 /// RqGetCountForEntity and SGetXML. Each test signs in to a company of its own (a new realm id).
@@ -608,7 +608,7 @@ public class RequestResponseTests
         Assert.Equal(0, b.RqGetCountForEntity("Customer"));
     }
 
-    // ----- the scripted run of issue 3 -----
+    // ----- a scripted run: create, query, update, void, delete -----
 
     [Fact]
     public void ScriptedRun_TwoCustomersAnInvoiceQueryUpdateVoidDelete()
