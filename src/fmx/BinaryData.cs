@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Security.Permissions;
 
 namespace fmx
 {
@@ -125,7 +124,6 @@ public class BinaryData
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor1(ref x);
         owned = true;
-        return;
     }
 	
     public BinaryData(BinaryData source)
@@ -133,7 +131,6 @@ public class BinaryData
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor2(source.ptr, ref x);
         owned = true;
-        return;        
     }
 
     public BinaryData(Text name, uint size, IntPtr buffer)
@@ -141,7 +138,6 @@ public class BinaryData
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor3IntPtr(name.ptr, size, buffer, ref x);
         owned = true;
-        return;
     }
 
     public BinaryData(Text name, uint size, Byte[] buffer)
@@ -149,7 +145,6 @@ public class BinaryData
         fmxcpt x = new fmxcpt();
         ptr = FM_BinaryData_Constructor3Byte(name.ptr, size, buffer, ref x);
         owned = true;
-        return;
     }
 
     /// <summary>
@@ -163,22 +158,19 @@ public class BinaryData
     public int GetCount()
     {
         fmxcpt x = new fmxcpt();
-        int result = FM_BinaryData_GetCount(ptr, ref x);
-        return result;
+        return FM_BinaryData_GetCount(ptr, ref x);
     }
     
     public int GetIndex(QuadChar dataType)
     {
         fmxcpt x = new fmxcpt();
-        int result = FM_BinaryData_GetIndex(ptr, dataType.ptr, ref x);
-        return result;
+        return FM_BinaryData_GetIndex(ptr, dataType.ptr, ref x);
     }
 
     public uint GetTotalSize()
     {
         fmxcpt x = new fmxcpt();
-        uint result = FM_BinaryData_GetTotalSize(ptr, ref x);
-        return result;
+        return FM_BinaryData_GetTotalSize(ptr, ref x);
     }
 
     public QuadChar GetTypeAsQuadCharAt(int index)
@@ -193,8 +185,7 @@ public class BinaryData
     public uint GetSize(int index)
     {
         fmxcpt x = new fmxcpt();
-        uint result = FM_BinaryData_GetSize(ptr, index, ref x);
-        return result;
+        return FM_BinaryData_GetSize(ptr, index, ref x);
     }
 
     // general version of GetData
@@ -222,15 +213,13 @@ public class BinaryData
     public short Add(QuadChar dataType, uint amount, IntPtr buffer)
     {
         fmxcpt x = new fmxcpt();
-        short retval = FM_BinaryData_Add(ptr, dataType.ptr, amount, buffer, ref x);
-        return retval;
+        return FM_BinaryData_Add(ptr, dataType.ptr, amount, buffer, ref x);
     }
 
     public bool Remove(QuadChar dataType)
     {
         fmxcpt x = new fmxcpt();
-        bool result = FM_BinaryData_Remove(ptr, dataType.ptr, ref x);
-        return result;
+        return FM_BinaryData_Remove(ptr, dataType.ptr, ref x);
     }
 
     public void RemoveAll()
@@ -251,15 +240,13 @@ public class BinaryData
     public short GetFNAMData(Text filepathlist)
     {
         fmxcpt x = new fmxcpt();
-        short result = FM_BinaryData_GetFNAMData(ptr, filepathlist.ptr, ref x);
-        return result;
+        return FM_BinaryData_GetFNAMData(ptr, filepathlist.ptr, ref x);
     }
 
     public short AddFNAMData(Text filepathlist)
     {
         fmxcpt x = new fmxcpt();
-        short result = FM_BinaryData_AddFNAMData(ptr, filepathlist.ptr, ref x);
-        return result;
+        return FM_BinaryData_AddFNAMData(ptr, filepathlist.ptr, ref x);
     }
 
     /// <summary>
@@ -268,8 +255,7 @@ public class BinaryData
     public short GetSIZEData(ref Int16 width, ref Int16 height)
     {
         fmxcpt x = new fmxcpt();
-        short result = FM_BinaryData_GetSIZEData(ptr, ref width, ref height, ref x);
-        return result;
+        return FM_BinaryData_GetSIZEData(ptr, ref width, ref height, ref x);
     }
     
     /// <summary>
@@ -278,8 +264,7 @@ public class BinaryData
     public short AddSIZEData(short width, short height)
     {
         fmxcpt x = new fmxcpt();
-        short result = FM_BinaryData_AddSIZEData(ptr, width, height, ref x);
-        return result;
+        return FM_BinaryData_AddSIZEData(ptr, width, height, ref x);
     }
 
 }

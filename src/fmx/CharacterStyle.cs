@@ -163,43 +163,35 @@ namespace fmx
       }
       public Byte GetRed() {
         fmxcpt x = new fmxcpt();
-        Byte _m_result = FM_Color_GetRed(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetRed(ptr,ref x);
       }
       public Byte GetGreen() {
         fmxcpt x = new fmxcpt();
-        Byte _m_result = FM_Color_GetGreen(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetGreen(ptr,ref x);
       }
       public Byte GetBlue() {
         fmxcpt x = new fmxcpt();
-        Byte _m_result = FM_Color_GetBlue(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetBlue(ptr,ref x);
       }
       public Byte GetAlpha() {
         fmxcpt x = new fmxcpt();
-        Byte _m_result = FM_Color_GetAlpha(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetAlpha(ptr,ref x);
       }
       public UInt16 GetRedUpsample() {
         fmxcpt x = new fmxcpt();
-        UInt16 _m_result = FM_Color_GetRedUpsample(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetRedUpsample(ptr,ref x);
       }
       public UInt16 GetGreenUpsample() {
         fmxcpt x = new fmxcpt();
-        UInt16 _m_result = FM_Color_GetGreenUpsample(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetGreenUpsample(ptr,ref x);
       }
       public UInt16 GetBlueUpsample() {
         fmxcpt x = new fmxcpt();
-        UInt16 _m_result = FM_Color_GetBlueUpsample(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetBlueUpsample(ptr,ref x);
       }
       public UInt16 GetAlphaUpsample() {
         fmxcpt x = new fmxcpt();
-        UInt16 _m_result = FM_Color_GetAlphaUpsample(ptr,ref x);
-        return _m_result;
+        return FM_Color_GetAlphaUpsample(ptr,ref x);
       }
 
       /// <summary>
@@ -436,33 +428,27 @@ namespace fmx
     }
     public Boolean IsAllDisabled() {
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_IsAllDisabled(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_IsAllDisabled(ptr,ref x);
     }
     public Boolean IsFontEnabled() {
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_IsFontEnabled(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_IsFontEnabled(ptr,ref x);
     }
     public Boolean IsFaceEnabled(UInt16 face) {
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_IsFaceEnabled(ptr,face,ref x);
-      return _m_result;
+      return FM_CharacterStyle_IsFaceEnabled(ptr,face,ref x);
     }
     public Boolean IsAnyFaceEnabled() {
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_IsAnyFaceEnabled(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_IsAnyFaceEnabled(ptr,ref x);
     }
     public Boolean IsSizeEnabled() {
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_IsSizeEnabled(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_IsSizeEnabled(ptr,ref x);
     }
     public Boolean IsColorEnabled() {
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_IsColorEnabled(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_IsColorEnabled(ptr,ref x);
     }
     /// <summary>
     /// Sets font, face and size in a single native call instead of three separate Set calls.
@@ -493,18 +479,15 @@ namespace fmx
     }
     public UInt16 GetFont() {
       fmxcpt x = new fmxcpt();
-      UInt16 _m_result = FM_CharacterStyle_GetFont(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_GetFont(ptr,ref x);
     }
     public UInt16 GetFace() {
       fmxcpt x = new fmxcpt();
-      UInt16 _m_result = FM_CharacterStyle_GetFace(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_GetFace(ptr,ref x);
     }
     public UInt16 GetSize() {
       fmxcpt x = new fmxcpt();
-      UInt16 _m_result = FM_CharacterStyle_GetSize(ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_GetSize(ptr,ref x);
     }
     /// <summary>
     /// Hands the colour's native handle to the native side.
@@ -519,8 +502,7 @@ namespace fmx
     /// </summary>
     public CharacterStyle.Color GetColor() {
       fmxcpt x = new fmxcpt();
-      CharacterStyle.Color _m_result = new CharacterStyle.Color(FM_CharacterStyle_GetColor(ptr,ref x));
-      return _m_result;
+      return new CharacterStyle.Color(FM_CharacterStyle_GetColor(ptr,ref x));
     }
     /// <summary>
     /// Equality is decided by the native side from the handles of a and b. A null operand equals
@@ -531,8 +513,7 @@ namespace fmx
       if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
         return ReferenceEquals(a, b);
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_operatorEQ(a.ptr,b.ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_operatorEQ(a.ptr,b.ptr,ref x);
     }
     /// <summary>
     /// Answered by its own native call rather than by negating ==, except for a null operand.
@@ -542,8 +523,7 @@ namespace fmx
       if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
         return !ReferenceEquals(a, b);
       fmxcpt x = new fmxcpt();
-      Boolean _m_result = FM_CharacterStyle_operatorNE(a.ptr,b.ptr,ref x);
-      return _m_result;
+      return FM_CharacterStyle_operatorNE(a.ptr,b.ptr,ref x);
     }
     /// <summary>
     /// Releases the native object when the garbage collector finalizes this wrapper. Any raw ptr

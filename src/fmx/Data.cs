@@ -223,15 +223,14 @@ namespace fmx {
           short result = 0;
           try
           {
-              // Locale is cast explicitly to nint; a null textData or sourceLocale throws before
-              // the native call, and the catch below turns that exception into a failed status.
-              result = FM_Data_SetAsText(ptr, textData.ptr, (nint)(sourceLocale.ptr), nativeType, ref x);
+              // Locale's IntPtr handle is passed as it is, since IntPtr and nint are the same type;
+              // a null textData or sourceLocale throws before the native call, and the catch below
+              // turns that exception into a failed status.
+              result = FM_Data_SetAsText(ptr, textData.ptr, sourceLocale.ptr, nativeType, ref x);
           }
-          catch (System.Exception e)
+          catch (System.Exception)
           {
-              // The message is captured but not used, so the exception stops here and the caller
-              // sees the failure only as the status -1.
-              string ls = e.Message.ToString();
+              // The exception stops here, so the caller sees the failure only as the status -1.
               result = -1;
           }
 

@@ -68,23 +68,19 @@ namespace fmx {
         public bool AssignInt(int value)
         {
           fmxcpt x = new fmxcpt();
-          bool	ret;
-          ret = FM_FixPt_AssignInt(ptr, value, ref x);
-          return ret;
+          return FM_FixPt_AssignInt(ptr, value, ref x);
         }
 
         public bool AssignDouble(double value)
         {
           fmxcpt x = new fmxcpt();
-          bool ret = FM_FixPt_AssignDouble(ptr, value, ref x);
-          return ret;
+          return FM_FixPt_AssignDouble(ptr, value, ref x);
         }
 
         public bool AssignFixPt(FixPt value)
         {
           fmxcpt x = new fmxcpt();
-          bool ret = FM_FixPt_AssignFixPt(ptr, value.ptr, ref x);
-          return ret;
+          return FM_FixPt_AssignFixPt(ptr, value.ptr, ref x);
         }
 
         public void SetPrecision(int precision)
@@ -99,9 +95,7 @@ namespace fmx {
         public double AsFloat()
         {
           fmxcpt x = new fmxcpt();
-          double ret = FM_FixPt_AsFloat(ptr, ref x);
-
-          return ret;
+          return FM_FixPt_AsFloat(ptr, ref x);
         }
     }
 }  // namespace fmx

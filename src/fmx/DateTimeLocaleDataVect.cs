@@ -114,9 +114,8 @@ namespace fmx
 		/// </summary>
 		public DateTime()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			ptr = DateTime.FM_DateTime_Constructor1(ref _x);
+			fmxcpt x = new fmxcpt();
+			ptr = DateTime.FM_DateTime_Constructor1(ref x);
 		}
 
 		/// <summary>
@@ -125,9 +124,8 @@ namespace fmx
 		/// </summary>
 		public DateTime(ushort[] dateString,ulong dateLength,fmx.Locale intl)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			ptr = DateTime.FM_DateTime_Constructor2(dateString,dateLength,intl.ptr,ref _x);
+			fmxcpt x = new fmxcpt();
+			ptr = DateTime.FM_DateTime_Constructor2(dateString,dateLength,intl.ptr,ref x);
 		}
 
 		/// <summary>
@@ -136,49 +134,38 @@ namespace fmx
 		/// </summary>
 		public DateTime(fmx.Text dateText,fmx.Locale intl)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			ptr = DateTime.FM_DateTime_Constructor3(dateText.ptr,intl.ptr,ref _x);
+			fmxcpt x = new fmxcpt();
+			ptr = DateTime.FM_DateTime_Constructor3(dateText.ptr,intl.ptr,ref x);
 		}
 
 		public bool IsLeapYear()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			bool _tempFMLvalRetVal = DateTime.FM_DateTime_IsLeapYear(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_IsLeapYear(this.ptr,ref x);
 		}
 
 		public System.Int16 DayOfWeek()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_DayOfWeek(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_DayOfWeek(this.ptr,ref x);
 		}
 
 		public System.Int16 DayOfYear()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_DayOfYear(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_DayOfYear(this.ptr,ref x);
 		}
 
 		public System.Int16 WeekOfYear()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_WeekOfYear(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_WeekOfYear(this.ptr,ref x);
 		}
 
 		public void Now()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_Now(this.ptr,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_Now(this.ptr,ref x);
 		}
 
 		/// <summary>
@@ -187,10 +174,8 @@ namespace fmx
 		/// </summary>
 		public void SetDate(fmx.DateTime datetime)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetDate(this.ptr,datetime.ptr,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_SetDate(this.ptr,datetime.ptr,ref x);
 		}
 
 		/// <summary>
@@ -199,10 +184,8 @@ namespace fmx
 		/// </summary>
 		public System.Int16 SetNormalizedDate(System.Int16 month,System.Int16 day,System.Int16 year)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedDate1(this.ptr,month,day,year,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_SetNormalizedDate1(this.ptr,month,day,year,ref x);
 		}
 
 		/// <summary>
@@ -211,10 +194,8 @@ namespace fmx
 		/// </summary>
 		public System.Int16 SetNormalizedTime(System.Int16 hour,System.Int16 minute,System.Int16 second,System.Int16 usec)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedTime1(this.ptr,hour,minute,second,usec,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_SetNormalizedTime1(this.ptr,hour,minute,second,usec,ref x);
 		}
 
 		/// <summary>
@@ -224,10 +205,8 @@ namespace fmx
 		/// </summary>
 		public System.Int16 SetNormalizedDate(System.IntPtr fxptYear,System.IntPtr fxptMonth,System.IntPtr fxptDay)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedDate2(this.ptr,fxptYear,fxptMonth,fxptDay,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_SetNormalizedDate2(this.ptr,fxptYear,fxptMonth,fxptDay,ref x);
 		}
 
 		/// <summary>
@@ -236,10 +215,8 @@ namespace fmx
 		/// </summary>
 		public void SetDaysSinceEpoch(System.Int64 days)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetDaysSinceEpoch(this.ptr,days,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_SetDaysSinceEpoch(this.ptr,days,ref x);
 		}
 
 		/// <summary>
@@ -247,10 +224,8 @@ namespace fmx
 		/// </summary>
 		public void SetTime(System.IntPtr datetime)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetTime(this.ptr,datetime,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_SetTime(this.ptr,datetime,ref x);
 		}
 
 		/// <summary>
@@ -258,10 +233,8 @@ namespace fmx
 		/// </summary>
 		public System.Int16 SetNormalizedTime(System.IntPtr hour,System.IntPtr minute,System.IntPtr second)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_SetNormalizedTime2(this.ptr,hour,minute,second,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_SetNormalizedTime2(this.ptr,hour,minute,second,ref x);
 		}
 
 		/// <summary>
@@ -269,50 +242,38 @@ namespace fmx
 		/// </summary>
 		public void SetSecsSinceMidnight(System.IntPtr fxptSecs)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetSecsSinceMidnight(this.ptr,fxptSecs,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_SetSecsSinceMidnight(this.ptr,fxptSecs,ref x);
 		}
 
 		public void SetSecondsSinceEpoch(System.IntPtr fxptSecs)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_SetSecondsSinceEpoch(this.ptr,fxptSecs,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_SetSecondsSinceEpoch(this.ptr,fxptSecs,ref x);
 		}
 
 		public System.Int16 GetYear()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetYear(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetYear(this.ptr,ref x);
 		}
 
 		public System.Int16 GetMonth()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetMonth(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetMonth(this.ptr,ref x);
 		}
 
 		public System.Int16 GetDay()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetDay(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetDay(this.ptr,ref x);
 		}
 
 		public System.Int32 GetDaysSinceEpoch()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int32 _tempFMLvalRetVal = DateTime.FM_DateTime_GetDaysSinceEpoch(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetDaysSinceEpoch(this.ptr,ref x);
 		}
 
 		/// <summary>
@@ -321,34 +282,26 @@ namespace fmx
 		/// </summary>
 		public System.Int32 GetHour()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int32 _tempFMLvalRetVal = DateTime.FM_DateTime_GetHour(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetHour(this.ptr,ref x);
 		}
 
 		public System.Int16 GetMinute()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetMinute(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetMinute(this.ptr,ref x);
 		}
 
 		public System.Int16 GetSec()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int16 _tempFMLvalRetVal = DateTime.FM_DateTime_GetSec(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetSec(this.ptr,ref x);
 		}
 
 		public System.Int32 GetUSec()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Int32 _tempFMLvalRetVal = DateTime.FM_DateTime_GetUSec(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DateTime.FM_DateTime_GetUSec(this.ptr,ref x);
 		}
 
 		/// <summary>
@@ -357,26 +310,20 @@ namespace fmx
 		/// </summary>
 		public void GetSeconds(System.IntPtr fxptResults)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_GetSeconds(this.ptr,fxptResults,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_GetSeconds(this.ptr,fxptResults,ref x);
 		}
 
 		public void GetSecsSinceMidnight(System.IntPtr fxptResults)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_GetSecsSinceMidnight(this.ptr,fxptResults,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_GetSecsSinceMidnight(this.ptr,fxptResults,ref x);
 		}
 
 		public void GetSecondsSinceEpoch(System.IntPtr fxptResults)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			DateTime.FM_DateTime_GetSecondsSinceEpoch(this.ptr,fxptResults,ref _x);
-			return;
+			fmxcpt x = new fmxcpt();
+			DateTime.FM_DateTime_GetSecondsSinceEpoch(this.ptr,fxptResults,ref x);
 		}
 
     }
@@ -430,9 +377,8 @@ namespace fmx
 		/// </summary>
 		public Locale(fmx.Locale.localeType inputType)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			ptr = Locale.FM_Locale_Constructor1((int)inputType,ref _x);
+			fmxcpt x = new fmxcpt();
+			ptr = Locale.FM_Locale_Constructor1((int)inputType,ref x);
 		}
 
 		/// <summary>
@@ -449,9 +395,8 @@ namespace fmx
 		/// </summary>
 		public Locale(fmx.Locale copy)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			ptr = Locale.FM_Locale_Constructor2(copy.ptr,ref _x);
+			fmxcpt x = new fmxcpt();
+			ptr = Locale.FM_Locale_Constructor2(copy.ptr,ref x);
 		}
 
     }
@@ -517,9 +462,8 @@ namespace fmx
 		/// </summary>
 		public DataVect()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			ptr = DataVect.FM_DataVect_Constructor1(ref _x);
+			fmxcpt x = new fmxcpt();
+			ptr = DataVect.FM_DataVect_Constructor1(ref x);
 		}
 
 		/// <summary>
@@ -528,11 +472,8 @@ namespace fmx
 		/// </summary>
 		public fmx.Text AtAsText(uint position)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsText(this.ptr,position,ref _x);
-			fmx.Text _tempFS = new fmx.Text(_tempFMLvalRetVal);
-			return _tempFS;
+			fmxcpt x = new fmxcpt();
+			return new fmx.Text(DataVect.FM_DataVect_AtAsText(this.ptr,position,ref x));
 		}
 
 		/// <summary>
@@ -541,11 +482,8 @@ namespace fmx
 		/// </summary>
 		public fmx.FixPt AtAsNumber(uint position)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsNumber(this.ptr,position,ref _x);
-			fmx.FixPt _tempFS = new fmx.FixPt(_tempFMLvalRetVal);
-			return _tempFS;
+			fmxcpt x = new fmxcpt();
+			return new fmx.FixPt(DataVect.FM_DataVect_AtAsNumber(this.ptr,position,ref x));
 		}
 
 		/// <summary>
@@ -554,11 +492,8 @@ namespace fmx
 		/// </summary>
 		public fmx.BinaryData AtAsBinaryData(uint position)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsBinaryData(this.ptr,position,ref _x);
-			fmx.BinaryData _tempFS = new fmx.BinaryData(_tempFMLvalRetVal);
-			return _tempFS;
+			fmxcpt x = new fmxcpt();
+			return new fmx.BinaryData(DataVect.FM_DataVect_AtAsBinaryData(this.ptr,position,ref x));
 		}
 
 		/// <summary>
@@ -567,10 +502,8 @@ namespace fmx
 		/// </summary>
 		public System.Boolean AtAsBoolean(uint position)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.Boolean _tempFMLvalRetVal = DataVect.FM_DataVect_AtAsBoolean(this.ptr,position,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DataVect.FM_DataVect_AtAsBoolean(this.ptr,position,ref x);
 		}
 
 		/// <summary>
@@ -579,10 +512,8 @@ namespace fmx
 		/// </summary>
 		public uint Size()
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			uint _tempFMLvalRetVal = DataVect.FM_DataVect_Size(this.ptr,ref _x);
-			return _tempFMLvalRetVal;
+			fmxcpt x = new fmxcpt();
+			return DataVect.FM_DataVect_Size(this.ptr,ref x);
 		}
 
 		/// <summary>
@@ -591,10 +522,8 @@ namespace fmx
 		/// </summary>
 		public fmx.Data At(uint position)
 		{
-			fmxcpt _x;
-			_x = new fmxcpt();
-			System.IntPtr _tempFMLvalRetVal = DataVect.FM_DataVect_At(this.ptr,position,ref _x);
-			return new fmx.Data(_tempFMLvalRetVal);
+			fmxcpt x = new fmxcpt();
+			return new fmx.Data(DataVect.FM_DataVect_At(this.ptr,position,ref x));
 		}
 
     }

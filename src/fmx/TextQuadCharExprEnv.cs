@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Runtime.InteropServices;
 
 namespace fmx
@@ -106,13 +105,13 @@ namespace fmx
             // The ANSI copy must exist before the assign call, which reads from it. The native
             // encoding is passed so the host reads these single-byte characters in the same code
             // page that GetString later decodes with.
-            IntPtr ptr = Marshal.StringToHGlobalAnsi(s);
+            IntPtr ansiCopy = Marshal.StringToHGlobalAnsi(s);
             // The native object is created before assigning, because FM_Text_Assign writes into an
             // existing handle.
             this.ptr = FM_Text_Constructor1(ref x);
-            FM_Text_Assign(this.ptr, ptr, Encoding.kEncoding_Native, ref x);
+            FM_Text_Assign(this.ptr, ansiCopy, Encoding.kEncoding_Native, ref x);
             // The native side keeps its own copy of the characters, so the ANSI copy is freed.
-            Marshal.FreeHGlobal(ptr);
+            Marshal.FreeHGlobal(ansiCopy);
         }
 
         /// <summary>
@@ -123,9 +122,9 @@ namespace fmx
             fmxcpt x = new fmxcpt();
             // Assign writes into the handle already held in ptr, so that handle must come from a
             // constructor or the host first.
-            IntPtr ptr = Marshal.StringToHGlobalAnsi(s);
-            FM_Text_Assign(this.ptr, ptr, Encoding.kEncoding_Native, ref x);
-            Marshal.FreeHGlobal(ptr);
+            IntPtr ansiCopy = Marshal.StringToHGlobalAnsi(s);
+            FM_Text_Assign(this.ptr, ansiCopy, Encoding.kEncoding_Native, ref x);
+            Marshal.FreeHGlobal(ansiCopy);
             // The result is the code the native call reports in the exception record, 0 when it
             // succeeds.
             return x.m_code;
@@ -140,9 +139,9 @@ namespace fmx
             fmxcpt x = new fmxcpt();
             // StringToHGlobalUni keeps every UTF-16 character, so this path can carry text that
             // has no equivalent in the ANSI code page used by Assign.
-            IntPtr ptr = Marshal.StringToHGlobalUni(s);
-            FM_Text_AssignUnicode(this.ptr, ptr, ref x);
-            Marshal.FreeHGlobal(ptr);
+            IntPtr utf16Copy = Marshal.StringToHGlobalUni(s);
+            FM_Text_AssignUnicode(this.ptr, utf16Copy, ref x);
+            Marshal.FreeHGlobal(utf16Copy);
             return x.m_code;
         }
 
@@ -152,10 +151,9 @@ namespace fmx
         public String GetString()
         {
             fmxcpt x = new fmxcpt();
-            uint size = 0;
             uint position = 0;
             uint npos = uint.MaxValue;
-            size = FM_Text_GetSize(this.ptr, ref x);
+            uint size = FM_Text_GetSize(this.ptr, ref x);
             // The size counts characters, and the native encoding can take up to four bytes for
             // one, so the buffer has room for that many bytes plus a terminator. An empty value
             // (size 0) still gets a one-byte buffer.
@@ -347,9 +345,7 @@ namespace fmx
         public IntPtr Evaluate (ref Text expression, ref Data result)
         {
 
-            IntPtr hr = new IntPtr();
-
-            return hr;
+            return IntPtr.Zero;
         }
 
         
