@@ -142,8 +142,8 @@ namespace FMBC_OE
                 Data outData = new Data(results);
                 Locale fmLocale;
                 fmLocale = new Locale(Locale.localeType.kType_System);
-                Text retTExt = new Text(retString);
-                outData.SetAsText(retTExt, fmLocale);
+                Text retText = new Text(retString);
+                outData.SetAsText(retText, fmLocale);
                 return 0;
             }
 
@@ -156,7 +156,7 @@ namespace FMBC_OE
                     retString = "!!ERROR!!";
                 else
                 {
-                    bool v = true;
+                    bool ok = true;
                     try
                     {
                         if (inDV.Size() > 0)
@@ -165,7 +165,7 @@ namespace FMBC_OE
                             debug = inDV.AtAsText(0);
                             // Only "true" or "True" turns debugging on. Any other value leaves the
                             // earlier setting as it was.
-                            if (debug.ptr != (IntPtr)0 && debug.GetString() != null)
+                            if (debug.ptr != IntPtr.Zero && debug.GetString() != null)
                             {
                                 if (debug.GetString() == "true" || debug.GetString() == "True")
                                     CSFMWrapper.qbFuncs.debugSession = true;
@@ -173,8 +173,8 @@ namespace FMBC_OE
                         }
                         // A thrown exception returns its message text instead of "0" or
                         // "!!ERROR!!".
-                        v = CSFMWrapper.qbFuncs.BeginSession();
-                        if (v)
+                        ok = CSFMWrapper.qbFuncs.BeginSession();
+                        if (ok)
                             retString = "0";
                         else
                             retString = "!!ERROR!!";
@@ -187,8 +187,8 @@ namespace FMBC_OE
                 Data outData = new Data(results);
                 Locale fmLocale;
                 fmLocale = new Locale(Locale.localeType.kType_System);
-                Text retTExt = new Text(retString);
-                outData.SetAsText(retTExt, fmLocale);
+                Text retText = new Text(retString);
+                outData.SetAsText(retText, fmLocale);
                 return 0;
             }
 
@@ -215,8 +215,8 @@ namespace FMBC_OE
                     else
                     {
                         sessionString = inSessionString.GetString();
-                        bool v = CSFMWrapper.qbFuncs.Authorize(sessionString);
-                        if (!v)
+                        bool ok = CSFMWrapper.qbFuncs.Authorize(sessionString);
+                        if (!ok)
                             retString = "!!ERROR!!";
                     }
                 }
@@ -231,15 +231,15 @@ namespace FMBC_OE
             //End the session:
             public static int Do_PCQO_EndSession(short functionId, IntPtr env, IntPtr dataVect, IntPtr results)
             {
-                bool v = false;
+                bool ok = false;
                 DataVect inDV = new DataVect(dataVect);
                 string retString = "";
                 if (CSFMWrapper.PluginExpired())
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.EndSession();
-                    if (v)
+                    ok = CSFMWrapper.qbFuncs.EndSession();
+                    if (ok)
                         retString = "0";
                     else
                         retString = "!!ERROR!!";
@@ -276,18 +276,18 @@ namespace FMBC_OE
                     {
                         requestType = theParam1.GetString();
                         requestIntent = theParam2.GetString();
-                        bool v = CSFMWrapper.qbFuncs.RqNew(requestType, requestIntent);
-                        if (v)
+                        bool ok = CSFMWrapper.qbFuncs.RqNew(requestType, requestIntent);
+                        if (ok)
                             retString = "0";
                         else
                             retString = "!!ERROR!!";
                     }
                 }
-                Text retTExt = new Text(retString);
+                Text retText = new Text(retString);
                 Data outData = new Data(results);
                 Locale fmLocale;
                 fmLocale = new Locale(Locale.localeType.kType_System);
-                outData.SetAsText(retTExt, fmLocale);
+                outData.SetAsText(retText, fmLocale);
                 return 0;
             }
 
@@ -323,10 +323,10 @@ namespace FMBC_OE
                 // Every failed path, the checks and a negative count alike, answers the error text.
                 if (retString == "!!ERROR!!")
                 {
-                    Text retTExt = new Text(retString);
+                    Text retText = new Text(retString);
                     Locale fmLocale;
                     fmLocale = new Locale(Locale.localeType.kType_System);
-                    outData.SetAsText(retTExt, fmLocale);
+                    outData.SetAsText(retText, fmLocale);
                 }
                 return 0;
             }
@@ -352,11 +352,11 @@ namespace FMBC_OE
                         retString = CSFMWrapper.qbFuncs.SGetXML(fileName);
                     }
                 }
-                Text retTExt = new Text(retString);
+                Text retText = new Text(retString);
                 Data outData = new Data(results);
                 Locale fmLocale;
                 fmLocale = new Locale(Locale.localeType.kType_System);
-                outData.SetAsText(retTExt, fmLocale);
+                outData.SetAsText(retText, fmLocale);
                 return 0;
             }
 
@@ -382,8 +382,8 @@ namespace FMBC_OE
                     {
                         fieldNum = theParam1.GetString();
                         theValue = theParam2.GetString();
-                        bool v = CSFMWrapper.qbFuncs.RqSetFieldData(fieldNum, theValue);
-                        if (v)
+                        bool ok = CSFMWrapper.qbFuncs.RqSetFieldData(fieldNum, theValue);
+                        if (ok)
                             retString = "0";
                         else
                             retString = "!!ERROR!!";
@@ -402,14 +402,14 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 1, 1))
                     retString = "!!ERROR!!";
                 else
                 {
                     Text newEntityType = inDV.AtAsText(0);
                     string entityType = newEntityType.GetString();
-                    // Empty text is rejected here and the result becomes "!!ERROR!!", because v
+                    // Empty text is rejected here and the result becomes "!!ERROR!!", because ok
                     // stays false.
                     if (entityType == "")
                     {
@@ -417,8 +417,8 @@ namespace FMBC_OE
                         CSFMWrapper.qbFuncs.genError = "Parameter cannot be empty.";
                     }
                     else
-                        v = CSFMWrapper.qbFuncs.RqAddRelatedRecord(entityType);
-                    if (!v)
+                        ok = CSFMWrapper.qbFuncs.RqAddRelatedRecord(entityType);
+                    if (!ok)
                         retString = "!!ERROR!!";
                 }
                 Text retText = new Text(retString);
@@ -434,13 +434,13 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 0, 0))
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.RqCloseRelatedRecord();
-                    if (!v)
+                    ok = CSFMWrapper.qbFuncs.RqCloseRelatedRecord();
+                    if (!ok)
                         retString = "!!ERROR!!";
                 }
                 Text retText = new Text(retString);
@@ -456,13 +456,13 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 0, 0))
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.RqExecute();
-                    if (!v)
+                    ok = CSFMWrapper.qbFuncs.RqExecute();
+                    if (!ok)
                         retString = "!!ERROR!!";
                 }
                 Text retText = new Text(retString);
@@ -478,13 +478,13 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 0, 0))
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.RsOpenFirstRecord();
-                    if (!v)
+                    ok = CSFMWrapper.qbFuncs.RsOpenFirstRecord();
+                    if (!ok)
                         retString = "!!ERROR!!";
                 }
                 Text retText = new Text(retString);
@@ -500,13 +500,13 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 0, 0))
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.RsOpenNextRecord();
-                    if (!v)
+                    ok = CSFMWrapper.qbFuncs.RsOpenNextRecord();
+                    if (!ok)
                         retString = "!!ERROR!!";
                     // END replaces both "0" and "!!ERROR!!" once the list is exhausted, so scripts
                     // loop until they see END.
@@ -590,7 +590,7 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 1, 1))
                     retString = "!!ERROR!!";
                 else
@@ -603,8 +603,8 @@ namespace FMBC_OE
                         CSFMWrapper.qbFuncs.genError = "Parameter cannot be empty.";
                     }
                     else
-                        v = CSFMWrapper.qbFuncs.RsOpenFirstRelatedRecord(entityType);
-                    if (!v)
+                        ok = CSFMWrapper.qbFuncs.RsOpenFirstRelatedRecord(entityType);
+                    if (!ok)
                         retString = "!!ERROR!!";
                 }
                 Text retText = new Text(retString);
@@ -620,13 +620,13 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v;
+                bool ok;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 0, 0))
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.RsOpenNextRelatedRecord();
-                    if (!v)
+                    ok = CSFMWrapper.qbFuncs.RsOpenNextRelatedRecord();
+                    if (!ok)
                         retString = "!!ERROR!!";
                     // Same END rule as RsOpenNextRecord, applied to the related-record list.
                     if (CSFMWrapper.qbFuncs.atEndOfList)
@@ -645,15 +645,15 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearToProceed(inDV.Size(), 0, 0))
                     retString = "!!ERROR!!";
                 else
                 {
-                    v = CSFMWrapper.qbFuncs.RsCloseRelatedRecord();
+                    ok = CSFMWrapper.qbFuncs.RsCloseRelatedRecord();
                 }
-                // v starts false, so a failed parameter or session check also reaches this error.
-                if (!v)
+                // ok starts false, so a failed parameter or session check also reaches this error.
+                if (!ok)
                     retString = "!!ERROR!!";
 
                 Text retText = new Text(retString);
@@ -716,24 +716,23 @@ namespace FMBC_OE
             {
                 string retString = "0";
                 DataVect inDV = new DataVect(dataVect);
-                bool v = false;
+                bool ok = false;
                 if (!CSFMWrapper.FunctionClearNoSession(inDV.Size(), 1, 1))
                     retString = "!!ERROR!!";
                 else
                 {
                     inDV.Size();
-                    string sessionAuthString = "";
-                    sessionAuthString = inDV.AtAsText(0).GetString();
+                    string sessionAuthString = inDV.AtAsText(0).GetString();
                     // An empty string is rejected before deserializing, with its own message.
                     if (sessionAuthString == "")
                     {
-                        v = false;
+                        ok = false;
                         CSFMWrapper.qbFuncs.genError = "No session information is specified";
                     }
                     else
-                        v = CSFMWrapper.qbFuncs.SetFMBOAuthSerialized(sessionAuthString);
+                        ok = CSFMWrapper.qbFuncs.SetFMBOAuthSerialized(sessionAuthString);
 
-                    if (!v)
+                    if (!ok)
                         retString = "!!ERROR!!";
                 }
                 Text retText = new Text(retString);
@@ -753,7 +752,7 @@ namespace FMBC_OE
             // All functions are registered under the four-character key PCQO. Shutdown must use
             // the same key to unregister them.
             fmx.QuadChar cmdKey = new QuadChar((byte)'P', (byte)'C', (byte)'Q', (byte)'O');
-            UInt32 flags = (UInt32)(0xFF01);
+            UInt32 flags = 0xFF01;
 
             // If one registration throws, the remaining ones in this block are skipped. The
             // exception is swallowed and initialization still continues.
@@ -792,16 +791,15 @@ namespace FMBC_OE
                 RegisterFunction(198, cmdKey, "Do_PCQO_SLoadSessionInfo", 1, 1, flags);
                 RegisterFunction(199, cmdKey, "Do_PCQO_SFormatString", 2, 2, flags);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                string m = ex.Message.ToString();
             }
 
             AppDomain domain = AppDomain.CurrentDomain;
             // The resolver must be hooked before PluginInit runs. PluginInit constructs QBFuncs,
             // whose bundled SDK and OAuth assemblies are not beside the plug-in and can only be
-            // found through LoadFromSameFolder.
-            domain.AssemblyResolve += LoadFromSameFolder;
+            // found through LoadFromDllFolder.
+            domain.AssemblyResolve += LoadFromDllFolder;
 
             // The bundled libraries are unpacked before PluginInit so they are on disk when the
             // first type that needs them is loaded.
@@ -836,7 +834,7 @@ namespace FMBC_OE
 
         static public void Do_PluginShutdown()
         {
-            fmx.QuadChar pCatCat = new QuadChar((byte)'P', (byte)'C', (byte)'Q', (byte)'O');
+            fmx.QuadChar cmdKey = new QuadChar((byte)'P', (byte)'C', (byte)'Q', (byte)'O');
             // Unregisters IDs 150–153 and 180–199, a range that covers every ID registered in
             // Do_PluginInit. IDs in the range that were never registered are attempted too. Each
             // call has its own try so a failure on one ID does not stop the rest.
@@ -844,22 +842,20 @@ namespace FMBC_OE
             {
                 try
                 {
-                    UnregisterFunction(i, pCatCat);
+                    UnregisterFunction(i, cmdKey);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    string er = ex.Message;
                 }
             }
             for (UInt16 i = 180; i < 200; i++)
             {
                 try
                 {
-                    UnregisterFunction(i, pCatCat);
+                    UnregisterFunction(i, cmdKey);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    string er = ex.Message;
                 }
             }
         }
@@ -974,7 +970,7 @@ namespace FMBC_OE
         /// </summary>
         public static int RegisterFunction(UInt16 theId, QuadChar qc, string fName, short minargs, short maxargs, UInt32 flags)
         {
-            string fPrototype = "XXXXGetVersion";
+            string placeholder = "XXXXGetVersion";
 
             System.Reflection.MethodInfo theMethodInfo;
             System.IntPtr functionPtr;
@@ -986,8 +982,8 @@ namespace FMBC_OE
 
 
             // These initial texts are only placeholders; Assign replaces both before registration.
-            fmx.Text fn = new Text(fPrototype);
-            fmx.Text fp = new Text(fPrototype);
+            fmx.Text fn = new Text(placeholder);
+            fmx.Text fp = new Text(placeholder);
 
             //Get the function pointer
             theMethodInfo = typeof(CSFMWrapper.fnDelegates).GetMethod(fName, BindingFlags.Static | BindingFlags.Public);
@@ -1005,16 +1001,14 @@ namespace FMBC_OE
            
             functionPtr = Marshal.GetFunctionPointerForDelegate(d);
 
-            int retv = FM_ExprEnv_RegisterExternalFunction(qc.ptr, theId, fn.ptr, fp.ptr, minargs, maxargs, flags, functionPtr, ref theErr);
-            return retv;
+            return FM_ExprEnv_RegisterExternalFunction(qc.ptr, theId, fn.ptr, fp.ptr, minargs, maxargs, flags, functionPtr, ref theErr);
         }
 
         public static int UnregisterFunction(UInt16 theId, QuadChar qc)
         {
             fmx.fmxcpt theErr;
             theErr = new fmxcpt();
-            int retv = FM_ExprEnv_UnRegisterExternalFunction(qc.ptr, theId, ref theErr);
-            return retv;
+            return FM_ExprEnv_UnRegisterExternalFunction(qc.ptr, theId, ref theErr);
         }
 
         //Splash screen, etc
@@ -1052,24 +1046,24 @@ namespace FMBC_OE
             // shutdown, 7 is a string lookup. All other calls are ignored.
             switch (gFMX_ExternCallPtr.whichCall)
             {
-                case 0: // init
+                case (byte)fmxCmd.kFMXT_Init: // init
                     {
                         int result = Do_PluginInit(gFMX_ExternCallPtr.extnVersion);
                         gFMX_ExternCallPtr.result = (IntPtr)result;
                     }
                     break;
-                case 4: // shutdown
+                case (byte)fmxCmd.kFMXT_Shutdown: // shutdown
                     Do_PluginShutdown();
                     break;
-                case 7: // get string
+                case (byte)fmxCmd.kFMXT_GetString: // get string
                     {
-                        Do_GetString((int)gFMX_ExternCallPtr.param1, (int)gFMX_ExternCallPtr.param2,
-                        (int)gFMX_ExternCallPtr.param3, gFMX_ExternCallPtr.result);
+                        Do_GetString(gFMX_ExternCallPtr.param1, gFMX_ExternCallPtr.param2,
+                        gFMX_ExternCallPtr.param3, gFMX_ExternCallPtr.result);
                     }
                     break;
-                case 1:
+                case (byte)fmxCmd.kFMXT_Idle:
                 case 2:
-                case 3:
+                case (byte)fmxCmd.kFMXT_External:
                 default:
                     break;
             }
@@ -1084,22 +1078,22 @@ namespace FMBC_OE
         public static string Do_GetString(int whichString, bool stripParams)
         {
             System.Resources.ResourceManager rm = new System.Resources.ResourceManager("FMBC_OE.Properties.Resources", typeof(CSFMWrapper).Assembly);
-            string strArbitary = rm.GetString(@"Str" + whichString.ToString());
+            string resourceText = rm.GetString(@"Str" + whichString.ToString());
             string retString;
             try
             {
                 if (stripParams)
                 {
-                    int i = strArbitary.IndexOf("(");
+                    int i = resourceText.IndexOf("(");
                     if (i > 0)
-                        retString = strArbitary.Substring(0, i);
+                        retString = resourceText.Substring(0, i);
                     else
-                        retString = strArbitary;
+                        retString = resourceText;
                 }
                 else
-                    retString = strArbitary;
+                    retString = resourceText;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 retString = "";
             }
@@ -1107,7 +1101,7 @@ namespace FMBC_OE
         }
 
         /// <summary>
-        /// Copies the resource text into the host's buffer as UTF-16 chars, strArbitary.Length of
+        /// Copies the resource text into the host's buffer as UTF-16 chars, resourceText.Length of
         /// them, with no terminator appended. It returns 1 whether or not a string was found or the
         /// copy succeeded.
         /// </summary>
@@ -1116,28 +1110,26 @@ namespace FMBC_OE
             try
             {
                 System.Resources.ResourceManager rm = new System.Resources.ResourceManager("FMBC_OE.Properties.Resources", typeof(CSFMWrapper).Assembly);
-                string strArbitary = rm.GetString(@"Str" + whichString.ToString());
-                if (strArbitary != null)
+                string resourceText = rm.GetString(@"Str" + whichString.ToString());
+                if (resourceText != null)
                 {
-                    char[] charArray = strArbitary.ToCharArray(0, strArbitary.Length);
-                    System.Runtime.InteropServices.Marshal.Copy(charArray, 0, outstr, strArbitary.Length);
+                    char[] charArray = resourceText.ToCharArray();
+                    System.Runtime.InteropServices.Marshal.Copy(charArray, 0, outstr, resourceText.Length);
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                ex.GetType();
             }
             return 1; //yes we set it
         }
 
-        //Method to pick up dll references from resources
-        private static System.Reflection.Assembly LoadFromSameFolder(object sender, ResolveEventArgs args)
+        //Method to pick up dll references from the LocalAppData PCINC\FMBOOKSONLINE\FMBCOE folder
+        private static System.Reflection.Assembly LoadFromDllFolder(object sender, ResolveEventArgs args)
         {
             string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + @"\PCINC\FMBOOKSONLINE\FMBCOE";
             string assemblyPath = Path.Combine(folderPath, new AssemblyName(args.Name).Name + ".dll");
             if (!File.Exists(assemblyPath)) return null;
-            Assembly assembly = Assembly.LoadFrom(assemblyPath);
-            return assembly;
+            return Assembly.LoadFrom(assemblyPath);
         }
 
         //Method to extract dlls from resources and create a place where we can squirrel them away to use later
@@ -1145,9 +1137,7 @@ namespace FMBC_OE
         {
             try
             {
-                Assembly Current = System.Reflection.Assembly.GetExecutingAssembly();
-                System.IO.Stream inStream = null;
-                System.IO.Stream outStream = null;
+                Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
                 List<string> filenames = new List<string>() {
                     "DevDefined.OAuth.dll",
                     "Intuit.Ipp.Core.dll",
@@ -1165,25 +1155,25 @@ namespace FMBC_OE
                     "Newtonsoft.Json.dll"
                 };
 
-                string partnersFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-                partnersFolder = Path.Combine(partnersFolder, "PCINC\\FMBOOKSONLINE\\FMBCOE");
+                string dllFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+                dllFolder = Path.Combine(dllFolder, "PCINC\\FMBOOKSONLINE\\FMBCOE");
 
-                if (!Directory.Exists(partnersFolder))
+                if (!Directory.Exists(dllFolder))
                 {
-                    Directory.CreateDirectory(partnersFolder);
+                    Directory.CreateDirectory(dllFolder);
                 }
 
                 foreach (string s in filenames)
                 {
-                    string filepath = Path.Combine(partnersFolder, s);
+                    string filepath = Path.Combine(dllFolder, s);
                     if (!File.Exists(filepath))
                     {
                         // The manifest name is the default namespace plus "Resources." plus the
                         // file name. A name not embedded under exactly that key yields a null
                         // stream, and CopyTo then throws.
                         // Both streams are closed even when the copy throws.
-                        using (inStream = Current.GetManifestResourceStream("FMBC_OE.Resources." + s))
-                        using (outStream = System.IO.File.Create(filepath))
+                        using (System.IO.Stream inStream = executingAssembly.GetManifestResourceStream("FMBC_OE.Resources." + s))
+                        using (System.IO.Stream outStream = System.IO.File.Create(filepath))
                         {
                             inStream.CopyTo(outStream);
                         }
@@ -1200,8 +1190,8 @@ namespace FMBC_OE
                         if (System.IO.File.GetCreationTime(filepath) < m_dtDllReleaseDate)
                         {
                             System.IO.File.Delete(filepath);
-                            using (inStream = Current.GetManifestResourceStream("FMBC_OE.Resources." + s))
-                            using (outStream = System.IO.File.OpenWrite(filepath))
+                            using (System.IO.Stream inStream = executingAssembly.GetManifestResourceStream("FMBC_OE.Resources." + s))
+                            using (System.IO.Stream outStream = System.IO.File.OpenWrite(filepath))
                             {
                                 inStream.CopyTo(outStream);
                             }

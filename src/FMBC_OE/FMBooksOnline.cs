@@ -102,7 +102,7 @@ namespace FMBC_OE
         public Int32 a12;
     }
 
-};
+}
 
 namespace fmx
 {
