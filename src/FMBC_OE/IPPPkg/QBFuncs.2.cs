@@ -24,8 +24,6 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         public bool RqSetFieldData(String field, String value)
         {
-            //csharp version
-
             Boolean success = true;
 
             // Clears the previous call's error, so the error state always describes this call
@@ -34,7 +32,7 @@ namespace FMBC_OE.IPPPkg
 
             // Splits a nested name such as "BillAddr::City" into { "BillAddr", "City" }. Only the
             // first two parts are ever used, so "A::B::C" sets B on A and ignores C.
-            String[] nestedCheck = System.Text.RegularExpressions.Regex.Split(field, "::");
+            String[] fieldParts = System.Text.RegularExpressions.Regex.Split(field, "::");
             // The value is scrubbed before it is used in either mode, so query filters and entity
             // fields both see the cleaned text.
             ScrubStringForInvalidCharacters(ref value);
@@ -95,19 +93,19 @@ namespace FMBC_OE.IPPPkg
             }
             else if (m_currentEntity != null)
             {
-                Type m_entityType = m_currentEntity.GetType();
+                Type entityType = m_currentEntity.GetType();
 
                 try
                 {
                     //Check if this is a nested data element
-                    if (nestedCheck.Length > 1)
+                    if (fieldParts.Length > 1)
                     {
-                        PropertyInfo pi = m_entityType.GetProperty(nestedCheck[0]);
+                        PropertyInfo pi = entityType.GetProperty(fieldParts[0]);
                         if (pi == null)
                         {
                             // A name that is not a property of the entity falls back to the
                             // entity's AnyIntuitObject choice member, if it has one.
-                            pi = m_entityType.GetProperty("AnyIntuitObject");
+                            pi = entityType.GetProperty("AnyIntuitObject");
 
                             if (pi == null)
                             {
@@ -149,8 +147,7 @@ namespace FMBC_OE.IPPPkg
                                     // type so that the second name part and its "Specified" flag
                                     // are looked up on LinkedTxn rather than on the array type.
                                     nestedValue = new Intuit.Ipp.Data.LinkedTxn[5];
-                                    Intuit.Ipp.Data.LinkedTxn ipqbtempLinkedTxn = new Intuit.Ipp.Data.LinkedTxn();
-                                    ((Intuit.Ipp.Data.LinkedTxn[])nestedValue)[0] = ipqbtempLinkedTxn;
+                                    ((Intuit.Ipp.Data.LinkedTxn[])nestedValue)[0] = new Intuit.Ipp.Data.LinkedTxn();
                                     piType = typeof(Intuit.Ipp.Data.LinkedTxn);
                                 }
                                 else if (piType == typeof(Intuit.Ipp.Data.CustomField[]))
@@ -159,8 +156,7 @@ namespace FMBC_OE.IPPPkg
                                     // filled, and piType switched to the element type for the
                                     // lookups below.
                                     nestedValue = new Intuit.Ipp.Data.CustomField[3];
-                                    Intuit.Ipp.Data.CustomField ipqbtempCustomField = new Intuit.Ipp.Data.CustomField();
-                                    ((Intuit.Ipp.Data.CustomField[])nestedValue)[0] = ipqbtempCustomField;
+                                    ((Intuit.Ipp.Data.CustomField[])nestedValue)[0] = new Intuit.Ipp.Data.CustomField();
                                     piType = typeof(Intuit.Ipp.Data.CustomField);
                                 }
                                 else if (piType == typeof(Intuit.Ipp.Data.ReferenceType))
@@ -183,12 +179,12 @@ namespace FMBC_OE.IPPPkg
                                 piType = nestedValue.GetType();
                             }
 
-                            PropertyInfo pi2 = piType.GetProperty(nestedCheck[1]);
-                            if (pi2 == null)
+                            PropertyInfo childProp = piType.GetProperty(fieldParts[1]);
+                            if (childProp == null)
                             {
-                                pi2 = piType.GetProperty("AnyIntuitObject");
+                                childProp = piType.GetProperty("AnyIntuitObject");
 
-                                if (pi2 == null)
+                                if (childProp == null)
                                 {
                                     SetError(ref genError, new FMBOError("Invalid field name specified", "SetFieldValue", "Error", -502),
                                         "Error setting field value");
@@ -196,56 +192,56 @@ namespace FMBC_OE.IPPPkg
                                 }
                             }
 
-                            if (pi2 == null)
+                            if (childProp == null)
                             {
                                 // The error is set above; nothing is written.
                             }
-                            else if (pi2.PropertyType == typeof(String))
+                            else if (childProp.PropertyType == typeof(String))
                             {
                                 // "Id" names the stored entity for update, delete, void and query.
                                 // For create and other operations it is rejected with -503.
-                                if (nestedCheck[1].ToLower() == "id" && op != OperationEnum.update && op != OperationEnum.delete && op != OperationEnum.@void && op != OperationEnum.query)
+                                if (fieldParts[1].ToLower() == "id" && op != OperationEnum.update && op != OperationEnum.delete && op != OperationEnum.@void && op != OperationEnum.query)
                                 {
                                     SetError(ref genError, new FMBOError("\"Id\" field can only be set for Update, Delete, Void or Query operations", "SetFieldValue", "Error", -503),
                                         "Error setting field value");
                                     success = false;
                                 }
                                 else
-                                    pi2.SetValue(nestedValue, value, null);
+                                    childProp.SetValue(nestedValue, value, null);
                             }
-                            else if (pi2.PropertyType == typeof(Boolean))
+                            else if (childProp.PropertyType == typeof(Boolean))
                             {
                                 Boolean val = false;
                                 // Only "true", in any letter case, gives true. Every other value,
                                 // including "1" or "yes", gives false.
                                 if (value.ToLower() == "true") val = true;
-                                pi2.SetValue(nestedValue, val, null);
+                                childProp.SetValue(nestedValue, val, null);
                             }
-                            else if (pi2.PropertyType == typeof(Decimal))
+                            else if (childProp.PropertyType == typeof(Decimal))
                             {
                                 // The Convert calls use the current culture. Text that cannot be
                                 // converted throws, and the outer catch reports it as -990.
-                                pi2.SetValue(nestedValue, Convert.ToDecimal(value), null);
+                                childProp.SetValue(nestedValue, Convert.ToDecimal(value), null);
                             }
-                            else if (pi2.PropertyType == typeof(Int32))
+                            else if (childProp.PropertyType == typeof(Int32))
                             {
-                                pi2.SetValue(nestedValue, Convert.ToInt32(value), null);
+                                childProp.SetValue(nestedValue, Convert.ToInt32(value), null);
                             }
-                            else if (pi2.PropertyType == typeof(Int64))
+                            else if (childProp.PropertyType == typeof(Int64))
                             {
-                                pi2.SetValue(nestedValue, Convert.ToInt64(value), null);
+                                childProp.SetValue(nestedValue, Convert.ToInt64(value), null);
                             }
-                            else if (pi2.PropertyType == typeof(Single))
+                            else if (childProp.PropertyType == typeof(Single))
                             {
-                                pi2.SetValue(nestedValue, Convert.ToSingle(value), null);
+                                childProp.SetValue(nestedValue, Convert.ToSingle(value), null);
                             }
-                            else if (pi2.PropertyType == typeof(Double))
+                            else if (childProp.PropertyType == typeof(Double))
                             {
-                                pi2.SetValue(nestedValue, Convert.ToDouble(value), null);
+                                childProp.SetValue(nestedValue, Convert.ToDouble(value), null);
                             }
-                            else if (pi2.Name.Contains("AnyIntuitObject"))
+                            else if (childProp.Name.Contains("AnyIntuitObject"))
                             {
-                                Object itm = null;
+                                Object elementName = null;
                                 // For a choice member, both the stored type and the
                                 // ItemElementName enum depend on the entity type. Enum.Parse takes
                                 // the second name part as an exact, case-sensitive member name. A
@@ -255,149 +251,148 @@ namespace FMBC_OE.IPPPkg
                                 {
                                     ReferenceType tempRefType = new ReferenceType();
                                     tempRefType.Value = value;
-                                    pi2.SetValue(nestedValue, tempRefType, null);
+                                    childProp.SetValue(nestedValue, tempRefType, null);
 
-                                    itm = (ItemChoiceType4)Enum.Parse(typeof(ItemChoiceType4), nestedCheck[1]);
+                                    elementName = (ItemChoiceType4)Enum.Parse(typeof(ItemChoiceType4), fieldParts[1]);
                                 }
                                 else if (m_currentEntity.GetType().BaseType == typeof(Intuit.Ipp.Data.ItemLineDetail))
                                 {
-                                    pi2.SetValue(nestedValue, Convert.ToDecimal(value), null);
+                                    childProp.SetValue(nestedValue, Convert.ToDecimal(value), null);
 
-                                    itm = (ItemChoiceType)Enum.Parse(typeof(ItemChoiceType), nestedCheck[1]);
+                                    elementName = (ItemChoiceType)Enum.Parse(typeof(ItemChoiceType), fieldParts[1]);
                                 }
                                 else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.PriceLevelPerItem))
                                 {
-                                    pi2.SetValue(nestedValue, Convert.ToDecimal(value), null);
+                                    childProp.SetValue(nestedValue, Convert.ToDecimal(value), null);
 
-                                    itm = (ItemChoiceType7)Enum.Parse(typeof(ItemChoiceType7), nestedCheck[1]);
+                                    elementName = (ItemChoiceType7)Enum.Parse(typeof(ItemChoiceType7), fieldParts[1]);
                                 }
                                 else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.PurchaseOrder))
                                 {
                                     ReferenceType tempRefType = new ReferenceType();
                                     tempRefType.Value = value;
 
-                                    pi2.SetValue(nestedValue, tempRefType, null);
-                                    itm = (ItemChoiceType1)Enum.Parse(typeof(ItemChoiceType1), nestedCheck[1]);
+                                    childProp.SetValue(nestedValue, tempRefType, null);
+                                    elementName = (ItemChoiceType1)Enum.Parse(typeof(ItemChoiceType1), fieldParts[1]);
                                 }
                                 else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.SalesRep))
                                 {
                                     ReferenceType tempRefType = new ReferenceType();
                                     tempRefType.Value = value;
 
-                                    pi2.SetValue(nestedValue, tempRefType, null);
-                                    itm = (ItemChoiceType2)Enum.Parse(typeof(ItemChoiceType2), nestedCheck[1]);
+                                    childProp.SetValue(nestedValue, tempRefType, null);
+                                    elementName = (ItemChoiceType2)Enum.Parse(typeof(ItemChoiceType2), fieldParts[1]);
                                 }
                                 else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.TaxPrefs))
                                 {
                                     ReferenceType tempRefType = new ReferenceType();
                                     tempRefType.Value = value;
 
-                                    pi2.SetValue(nestedValue, tempRefType, null);
-                                    itm = (ItemChoiceType3)Enum.Parse(typeof(ItemChoiceType3), nestedCheck[1]);
+                                    childProp.SetValue(nestedValue, tempRefType, null);
+                                    elementName = (ItemChoiceType3)Enum.Parse(typeof(ItemChoiceType3), fieldParts[1]);
                                 }
                                 else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.TimeActivity))
                                 {
                                     ReferenceType tempRefType = new ReferenceType();
                                     tempRefType.Value = value;
 
-                                    pi2.SetValue(nestedValue, tempRefType, null);
-                                    itm = (ItemChoiceType5)Enum.Parse(typeof(ItemChoiceType5), nestedCheck[1]);
+                                    childProp.SetValue(nestedValue, tempRefType, null);
+                                    elementName = (ItemChoiceType5)Enum.Parse(typeof(ItemChoiceType5), fieldParts[1]);
                                 }
 
                                 //Since we're using custom fields to store multiple items some special handling is required
                                 if (nestedValue.GetType() == typeof(Intuit.Ipp.Data.CustomField))
                                 {
-                                    pi2.SetValue(nestedValue, value, null);
+                                    childProp.SetValue(nestedValue, value, null);
                                 }
                                 else
                                 {
                                     // ItemElementName records which choice AnyIntuitObject holds
                                     // and has to be set together with it. It is null here when the
                                     // entity type matched none of the cases above.
-                                    PropertyInfo pi3 = piType.GetProperty("ItemElementName");
-                                    pi3.SetValue(nestedValue, itm, null);
+                                    PropertyInfo elementNameProp = piType.GetProperty("ItemElementName");
+                                    elementNameProp.SetValue(nestedValue, elementName, null);
                                 }
                             }
-                            else if (pi2.PropertyType == typeof(Intuit.Ipp.Data.TelephoneNumber))
+                            else if (childProp.PropertyType == typeof(Intuit.Ipp.Data.TelephoneNumber))
                             {
                                 // The existing phone object is reused so that its other members
                                 // survive. Only FreeFormNumber is replaced.
-                                Intuit.Ipp.Data.TelephoneNumber tn = (Intuit.Ipp.Data.TelephoneNumber)pi2.GetValue(nestedValue, null);
+                                Intuit.Ipp.Data.TelephoneNumber tn = (Intuit.Ipp.Data.TelephoneNumber)childProp.GetValue(nestedValue, null);
                                 if (tn == null)
                                     tn = new Intuit.Ipp.Data.TelephoneNumber();
 
                                 tn.FreeFormNumber = value;
 
-                                pi2.SetValue(nestedValue, tn, null);
+                                childProp.SetValue(nestedValue, tn, null);
                             }
-                            else if (pi2.PropertyType == typeof(Intuit.Ipp.Data.EmailAddress))
+                            else if (childProp.PropertyType == typeof(Intuit.Ipp.Data.EmailAddress))
                             {
-                                Intuit.Ipp.Data.EmailAddress ea = (Intuit.Ipp.Data.EmailAddress)pi2.GetValue(nestedValue, null);
+                                Intuit.Ipp.Data.EmailAddress ea = (Intuit.Ipp.Data.EmailAddress)childProp.GetValue(nestedValue, null);
                                 if (ea == null)
                                     ea = new Intuit.Ipp.Data.EmailAddress();
 
                                 ea.Address = value;
 
-                                pi2.SetValue(nestedValue, ea, null);
+                                childProp.SetValue(nestedValue, ea, null);
 
                             }
-                            else if (pi2.PropertyType == typeof(Intuit.Ipp.Data.WebSiteAddress))
+                            else if (childProp.PropertyType == typeof(Intuit.Ipp.Data.WebSiteAddress))
                             {
-                                Intuit.Ipp.Data.WebSiteAddress wa = (Intuit.Ipp.Data.WebSiteAddress)pi2.GetValue(nestedValue, null);
+                                Intuit.Ipp.Data.WebSiteAddress wa = (Intuit.Ipp.Data.WebSiteAddress)childProp.GetValue(nestedValue, null);
                                 if (wa == null)
                                     wa = new Intuit.Ipp.Data.WebSiteAddress();
 
                                 wa.URI = value;
 
-                                pi2.SetValue(nestedValue, wa, null);
+                                childProp.SetValue(nestedValue, wa, null);
                             }
-                            else if (pi2.PropertyType == typeof(Intuit.Ipp.Data.ReferenceType))
+                            else if (childProp.PropertyType == typeof(Intuit.Ipp.Data.ReferenceType))
                             {
-                                Intuit.Ipp.Data.ReferenceType rt = (Intuit.Ipp.Data.ReferenceType)pi2.GetValue(nestedValue, null);
+                                Intuit.Ipp.Data.ReferenceType rt = (Intuit.Ipp.Data.ReferenceType)childProp.GetValue(nestedValue, null);
                                 if (rt == null)
                                     rt = new Intuit.Ipp.Data.ReferenceType();
 
                                 // Which ReferenceType member is set depends on the second name
                                 // part. Any other name leaves rt unchanged, but rt is still stored
                                 // back.
-                                if (nestedCheck[1].ToLower() == "value")
+                                if (fieldParts[1].ToLower() == "value")
                                     rt.Value = value;
-                                else if (nestedCheck[1].ToLower() == "type")
+                                else if (fieldParts[1].ToLower() == "type")
                                     rt.type = value;
-                                else if (nestedCheck[1].ToLower() == "name")
+                                else if (fieldParts[1].ToLower() == "name")
                                     rt.name = value;
 
-                                pi2.SetValue(nestedValue, rt, null);
+                                childProp.SetValue(nestedValue, rt, null);
                             }
-                            else if (pi2.PropertyType == typeof(Intuit.Ipp.Data.MemoRef))
+                            else if (childProp.PropertyType == typeof(Intuit.Ipp.Data.MemoRef))
                             {
-                                Intuit.Ipp.Data.MemoRef mr = (Intuit.Ipp.Data.MemoRef)pi2.GetValue(nestedValue, null);
+                                Intuit.Ipp.Data.MemoRef mr = (Intuit.Ipp.Data.MemoRef)childProp.GetValue(nestedValue, null);
                                 if (mr == null)
                                     mr = new Intuit.Ipp.Data.MemoRef();
 
                                 mr.Value = value;
 
-                                pi2.SetValue(nestedValue, mr, null);
+                                childProp.SetValue(nestedValue, mr, null);
                             }
-                            else if (pi2.PropertyType == typeof(DateTime))
+                            else if (childProp.PropertyType == typeof(DateTime))
                             {
-                                DateTime dtTemp = Convert.ToDateTime(value);
-                                pi2.SetValue(nestedValue, dtTemp, null);
+                                childProp.SetValue(nestedValue, Convert.ToDateTime(value), null);
                             }
                             else
                             {
                                 // An enum is first parsed exactly as given. If that fails, it is
                                 // parsed again with the spaces removed, so "Credit Card" matches
                                 // CreditCard. A second failure throws to the outer catch.
-                                if (pi2.PropertyType.IsEnum)
+                                if (childProp.PropertyType.IsEnum)
                                 {
                                     try
                                     {
-                                        pi2.SetValue(nestedValue, Enum.ToObject(pi2.PropertyType, Enum.Parse(pi2.PropertyType, value)), null);
+                                        childProp.SetValue(nestedValue, Enum.Parse(childProp.PropertyType, value), null);
                                     }
                                     catch
                                     {
-                                        pi2.SetValue(nestedValue, Enum.ToObject(pi2.PropertyType, Enum.Parse(pi2.PropertyType, value.Replace(" ", ""))), null);
+                                        childProp.SetValue(nestedValue, Enum.Parse(childProp.PropertyType, value.Replace(" ", "")), null);
                                     }
                                 }
                                 else
@@ -416,12 +411,10 @@ namespace FMBC_OE.IPPPkg
                                 // needs "BalanceSpecified", so skipping this step drops the value
                                 // from the request. The flag is set only when no error was raised
                                 // above.
-                                String itemSpecProp = nestedCheck[1] + "Specified";
-
-                                PropertyInfo pi1 = piType.GetProperty(itemSpecProp);
-                                if (pi1 != null)
+                                PropertyInfo specifiedProp = piType.GetProperty(fieldParts[1] + "Specified");
+                                if (specifiedProp != null)
                                 {
-                                    pi1.SetValue(nestedValue, true, null);
+                                    specifiedProp.SetValue(nestedValue, true, null);
                                 }
                             }
                         }
@@ -440,7 +433,7 @@ namespace FMBC_OE.IPPPkg
                             {
                                 // Unlike the Boolean fields, this accepts only lowercase "true";
                                 // "True" turns sparse update off.
-                                SparseUpdate = (value == "true" ? true : false);
+                                SparseUpdate = value == "true";
                             }
                             else
                             {
@@ -469,10 +462,10 @@ namespace FMBC_OE.IPPPkg
                             // GetProperty matches case-sensitively, so ordinary field names must
                             // match the SDK property names exactly, while the special names above
                             // accept any letter case.
-                            PropertyInfo pi = m_entityType.GetProperty(field);
+                            PropertyInfo pi = entityType.GetProperty(field);
                             if (pi == null)
                             {
-                                pi = m_entityType.GetProperty("AnyIntuitObject");
+                                pi = entityType.GetProperty("AnyIntuitObject");
 
                                 if (pi == null)
                                 {
@@ -527,26 +520,26 @@ namespace FMBC_OE.IPPPkg
                                 }
                                 else if (pi.Name.Contains("AnyIntuitObject"))
                                 {
-                                    Object itm = null;
+                                    Object elementName = null;
                                     if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.Customer))
                                     {
                                         ReferenceType tempRefType = new ReferenceType();
                                         tempRefType.Value = value;
                                         pi.SetValue(m_currentEntity, tempRefType, null);
 
-                                        itm = (ItemChoiceType4)Enum.Parse(typeof(ItemChoiceType4), field);
+                                        elementName = (ItemChoiceType4)Enum.Parse(typeof(ItemChoiceType4), field);
                                     }
                                     else if (m_currentEntity.GetType().BaseType == typeof(Intuit.Ipp.Data.ItemLineDetail))
                                     {
                                         pi.SetValue(m_currentEntity, Convert.ToDecimal(value), null);
 
-                                        itm = (ItemChoiceType)Enum.Parse(typeof(ItemChoiceType), field);
+                                        elementName = (ItemChoiceType)Enum.Parse(typeof(ItemChoiceType), field);
                                     }
                                     else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.PriceLevelPerItem))
                                     {
                                         pi.SetValue(m_currentEntity, Convert.ToDecimal(value), null);
 
-                                        itm = (ItemChoiceType7)Enum.Parse(typeof(ItemChoiceType7), field);
+                                        elementName = (ItemChoiceType7)Enum.Parse(typeof(ItemChoiceType7), field);
                                     }
                                     else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.PurchaseOrder))
                                     {
@@ -554,7 +547,7 @@ namespace FMBC_OE.IPPPkg
                                         tempRefType.Value = value;
 
                                         pi.SetValue(m_currentEntity, tempRefType, null);
-                                        itm = (ItemChoiceType1)Enum.Parse(typeof(ItemChoiceType1), field);
+                                        elementName = (ItemChoiceType1)Enum.Parse(typeof(ItemChoiceType1), field);
                                     }
                                     else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.SalesRep))
                                     {
@@ -562,7 +555,7 @@ namespace FMBC_OE.IPPPkg
                                         tempRefType.Value = value;
 
                                         pi.SetValue(m_currentEntity, tempRefType, null);
-                                        itm = (ItemChoiceType2)Enum.Parse(typeof(ItemChoiceType2), field);
+                                        elementName = (ItemChoiceType2)Enum.Parse(typeof(ItemChoiceType2), field);
                                     }
                                     else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.TaxPrefs))
                                     {
@@ -570,7 +563,7 @@ namespace FMBC_OE.IPPPkg
                                         tempRefType.Value = value;
 
                                         pi.SetValue(m_currentEntity, tempRefType, null);
-                                        itm = (ItemChoiceType3)Enum.Parse(typeof(ItemChoiceType3), field);
+                                        elementName = (ItemChoiceType3)Enum.Parse(typeof(ItemChoiceType3), field);
                                     }
                                     else if (m_currentEntity.GetType() == typeof(Intuit.Ipp.Data.TimeActivity))
                                     {
@@ -578,7 +571,7 @@ namespace FMBC_OE.IPPPkg
                                         tempRefType.Value = value;
 
                                         pi.SetValue(m_currentEntity, tempRefType, null);
-                                        itm = (ItemChoiceType5)Enum.Parse(typeof(ItemChoiceType5), field);
+                                        elementName = (ItemChoiceType5)Enum.Parse(typeof(ItemChoiceType5), field);
                                     }
 
                                     //Since we're using custom fields to store multiple items some special handling is required
@@ -588,8 +581,8 @@ namespace FMBC_OE.IPPPkg
                                     }
                                     else
                                     {
-                                        PropertyInfo pi3 = m_entityType.GetProperty("ItemElementName");
-                                        pi3.SetValue(m_currentEntity, itm, null);
+                                        PropertyInfo elementNameProp = entityType.GetProperty("ItemElementName");
+                                        elementNameProp.SetValue(m_currentEntity, elementName, null);
                                     }
                                 }
                                 else if (pi.PropertyType == typeof(Intuit.Ipp.Data.TelephoneNumber))
@@ -652,8 +645,7 @@ namespace FMBC_OE.IPPPkg
                                 }
                                 else if (pi.PropertyType == typeof(DateTime))
                                 {
-                                    DateTime dtTemp = Convert.ToDateTime(value);
-                                    pi.SetValue(m_currentEntity, dtTemp, null);
+                                    pi.SetValue(m_currentEntity, Convert.ToDateTime(value), null);
                                 }
                                 else
                                 {
@@ -663,11 +655,11 @@ namespace FMBC_OE.IPPPkg
                                     {
                                         try
                                         {
-                                            pi.SetValue(m_currentEntity, Enum.ToObject(pi.PropertyType, Enum.Parse(pi.PropertyType, value)), null);
+                                            pi.SetValue(m_currentEntity, Enum.Parse(pi.PropertyType, value), null);
                                         }
                                         catch
                                         {
-                                            pi.SetValue(m_currentEntity, Enum.ToObject(pi.PropertyType, Enum.Parse(pi.PropertyType, value.Replace(" ", ""))), null);
+                                            pi.SetValue(m_currentEntity, Enum.Parse(pi.PropertyType, value.Replace(" ", "")), null);
                                         }
                                     }
                                     else
@@ -684,12 +676,10 @@ namespace FMBC_OE.IPPPkg
                                     // Same "Specified" rule as for nested fields, e.g. "TxnDate"
                                     // turns on "TxnDateSpecified". Types that have no such flag
                                     // are skipped.
-                                    String itemSpecProp = field + "Specified";
-
-                                    PropertyInfo pi3 = m_entityType.GetProperty(itemSpecProp);
-                                    if (pi3 != null)
+                                    PropertyInfo specifiedProp = entityType.GetProperty(field + "Specified");
+                                    if (specifiedProp != null)
                                     {
-                                        pi3.SetValue(m_currentEntity, true, null);
+                                        specifiedProp.SetValue(m_currentEntity, true, null);
                                     }
                                 }
                             }

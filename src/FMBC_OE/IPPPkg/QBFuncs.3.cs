@@ -114,7 +114,7 @@ namespace FMBC_OE.IPPPkg
                     rtnValue = false;
                 }
 
-                if(rtnValue == true)
+                if(rtnValue)
                 {
                     m_RqRelatedIndex = 0;
                     // When a change returns no records, the entity the service sent back is the
@@ -135,12 +135,7 @@ namespace FMBC_OE.IPPPkg
                         // records.
                         if (query.Contains("count(*)"))
                         {
-                            int cnt = 0;
-                            foreach (var item in m_RsEntities)
-                            {
-                                cnt++;
-                            }
-                            m_RsCountedEntities = cnt;
+                            m_RsCountedEntities = m_RsEntities.Count;
                             countingEntities = true;
                         }
                         // A single result is exposed as the entity itself rather than a
@@ -799,7 +794,6 @@ namespace FMBC_OE.IPPPkg
             // close.
             if (m_RqRelatedIndex == 0)
             {
-                // the root entity is open, so there is nothing to close.
                 SetError(ref genError, new FMBOError("No related record to close", "ELVATIX_RqCloseRelatedRecord", "Error", -509),
                     "Error closing related record");
                 return false;
@@ -815,7 +809,7 @@ namespace FMBC_OE.IPPPkg
                 }
                 // A failed link leaves the stack untouched, so the caller can retry or fix the
                 // record.
-                if(returnValue == false) { return false; }
+                if(!returnValue) { return false; }
                 m_RqNavigation.RemoveAt(m_RqNavIndex);
                 m_RqNavIndex--;
                 if (m_RqRelatedRecordTypes.Count > 0)
@@ -1040,7 +1034,6 @@ namespace FMBC_OE.IPPPkg
             try
             {
                 System.Type ownerType = owner.GetType();
-                System.Type relatedType = related.GetType();
                 string relatedTypeString = m_RqRelatedRecordTypes[m_RqRelatedIndex - 1];
                 PropertyInfo setter = ownerType.GetProperty(relatedTypeString);
                 if (setter != null)
@@ -1073,35 +1066,35 @@ namespace FMBC_OE.IPPPkg
                             // A typed array is built because setting an object[] on a Line[]
                             // property would fail; the same applies to LinkedTxn and CustomField
                             // below.
-                            Line[] linesVar = new Line[values.Count];
+                            Line[] lines = new Line[values.Count];
                             foreach (Line l in values)
                             {
-                                linesVar[i] = l;
+                                lines[i] = l;
                                 i++;
                             }
-                            setter.SetValue(owner, linesVar, null);
+                            setter.SetValue(owner, lines, null);
                         }
                         else if (relatedTypeString == "LinkedTxn")
                         {
                             int i = 0;
-                            LinkedTxn[] linksVar = new LinkedTxn[values.Count];
+                            LinkedTxn[] linkedTxns = new LinkedTxn[values.Count];
                             foreach (LinkedTxn l in values)
                             {
-                                linksVar[i] = l;
+                                linkedTxns[i] = l;
                                 i++;
                             }
-                            setter.SetValue(owner, linksVar, null);
+                            setter.SetValue(owner, linkedTxns, null);
                         }
                         else if (relatedTypeString == "CustomField")
                         {
                             int i = 0;
-                            CustomField[] customFieldsVar = new CustomField[values.Count];
+                            CustomField[] customFields = new CustomField[values.Count];
                             foreach (CustomField c in values)
                             {
-                                customFieldsVar[i] = c;
+                                customFields[i] = c;
                                 i++;
                             }
-                            setter.SetValue(owner, customFieldsVar, null);
+                            setter.SetValue(owner, customFields, null);
                         }
                         else
                         {
@@ -1110,9 +1103,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else
                     {
-                        values.Add(related);
                         // A single-valued property is simply overwritten by the new record.
-                        setter.SetValue(owner, values[0], null);
+                        setter.SetValue(owner, related, null);
                     }
                 }
                 else if (owner.GetType() == typeof(BillPayment))

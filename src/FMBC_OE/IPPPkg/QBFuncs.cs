@@ -135,11 +135,9 @@ namespace FMBC_OE.IPPPkg {
             string oauth = "";
             string ds = "";
 
-            string notEncryptedInput="";
+            string decodedInput = Base64Decode(input);
 
-            notEncryptedInput = Base64Decode( input );
-
-            ParseInput(notEncryptedInput, ref company, ref ds, ref oauth);
+            ParseInput(decodedInput, ref company, ref ds, ref oauth);
             fmboAuth.CompanyID = company;
             fmboAuth.OAuthVerifier = oauth;
             fmboAuth.DataSource = ds;
@@ -204,11 +202,11 @@ namespace FMBC_OE.IPPPkg {
                 // SetFMBOAuthSerialized reads them back by index 0 to 8, so adding or reordering a
                 // field means changing both methods together. Null properties are written as empty
                 // strings.
-                string entireStr = "{0}|*|{1}|*|{2}|*|{3}|*|{4}|*|{5}|*|{6}|*|{7}|*|{8}";
-                string normalStr = (string.Format(entireStr, fmboAuth.AccessToken, fmboAuth.AccessTokenSecret, fmboAuth.CompanyID, fmboAuth.OAuthVerifier,
-                    fmboAuth.RequestToken, fmboAuth.RequestTokenSecret, fmboAuth.OAuthLink, fmboAuth.CallBackURL, fmboAuth.DataSource));
+                string format = "{0}|*|{1}|*|{2}|*|{3}|*|{4}|*|{5}|*|{6}|*|{7}|*|{8}";
+                string plainText = string.Format(format, fmboAuth.AccessToken, fmboAuth.AccessTokenSecret, fmboAuth.CompanyID, fmboAuth.OAuthVerifier,
+                    fmboAuth.RequestToken, fmboAuth.RequestTokenSecret, fmboAuth.OAuthLink, fmboAuth.CallBackURL, fmboAuth.DataSource);
 
-                retStr = Base64Encode(normalStr);
+                retStr = Base64Encode(plainText);
             }
             catch (Exception xcp) {
                 retStr = "!!ERROR!!";
@@ -442,7 +440,7 @@ namespace FMBC_OE.IPPPkg {
             string retStr = "";
             ClearError();
 
-            string[] s = Regex.Split(field, "::");
+            string[] fieldParts = Regex.Split(field, "::");
             if (m_currentEntity != null) {
 
                 // "countresult" is matched case-insensitively, and only while countingEntities is
@@ -465,74 +463,73 @@ namespace FMBC_OE.IPPPkg {
                             }
                         }
 
-                        // With "Parent::Child", s[0] names a property of the current entity and
-                        // s[1] names a property of that property's value. Any segments after the
-                        // second are ignored. The UnitPrice remapping above changes field but not
-                        // s, so it only affects single-segment names.
-                        if (s.Length > 1) {
-                            PropertyInfo propInfo = entityType.GetProperty(s[0]);
+                        // With "Parent::Child", fieldParts[0] names a property of the current entity
+                        // and fieldParts[1] names a property of that property's value. Any segments
+                        // after the second are ignored. The UnitPrice remapping above changes field
+                        // but not fieldParts, so it only affects single-segment names.
+                        if (fieldParts.Length > 1) {
+                            PropertyInfo propInfo = entityType.GetProperty(fieldParts[0]);
                             if (propInfo == null) {
                                 SetError(ref genError, new FMBOError("Invalid field name specified", "GetFieldValue", "Error", -502), "Error getting field value");
                                 retStr = "!!ERROR!!";
                                 goto EXIT;
                             }
-                            object tempEnt = propInfo.GetValue(m_currentEntity, null);
+                            object parentValue = propInfo.GetValue(m_currentEntity, null);
 
-                            if (tempEnt != null) {
-                                PropertyInfo tempPropInfo = tempEnt.GetType().GetProperty(s[1]);
+                            if (parentValue != null) {
+                                PropertyInfo childPropInfo = parentValue.GetType().GetProperty(fieldParts[1]);
 
-                                if (tempPropInfo == null) {
+                                if (childPropInfo == null) {
                                     // For these arrays only the first element is read, so
                                     // "Parent::Child" returns the child of element 0. An empty
                                     // array throws here and comes back as "!!ERROR!!" through the
                                     // catch below.
-                                    if (tempEnt.GetType().FullName.Contains("LinkedTxn[]")) {
-                                        tempEnt = ((LinkedTxn[])tempEnt)[0];
-                                        tempPropInfo = tempEnt.GetType().GetProperty(s[1]);
+                                    if (parentValue.GetType().FullName.Contains("LinkedTxn[]")) {
+                                        parentValue = ((LinkedTxn[])parentValue)[0];
+                                        childPropInfo = parentValue.GetType().GetProperty(fieldParts[1]);
 
-                                    } else if (tempEnt.GetType().FullName.Contains("CustomField[]")) {
-                                        tempEnt = ((CustomField[])tempEnt)[0];
-                                        tempPropInfo = tempEnt.GetType().GetProperty(s[1]);
-                                        if (tempPropInfo == null) {
+                                    } else if (parentValue.GetType().FullName.Contains("CustomField[]")) {
+                                        parentValue = ((CustomField[])parentValue)[0];
+                                        childPropInfo = parentValue.GetType().GetProperty(fieldParts[1]);
+                                        if (childPropInfo == null) {
                                             // A custom field's value may sit in AnyIntuitObject
                                             // rather than in a property named after it, so that
-                                            // property is the fallback when s[1] is not found.
-                                            tempPropInfo = tempEnt.GetType().GetProperty("AnyIntuitObject");
+                                            // property is the fallback when fieldParts[1] is not
+                                            // found.
+                                            childPropInfo = parentValue.GetType().GetProperty("AnyIntuitObject");
                                         }
                                     }
                                 }
 
-                                object tempObj = null;
-
-                                if (tempPropInfo == null) {
+                                if (childPropInfo == null) {
                                     SetError(ref genError, new FMBOError("Invalid field name specified", "GetFieldValue", "Error", -502), "Error getting field value");
                                     retStr = "!!ERROR!!";
                                     goto EXIT;
                                 }
 
-                                tempObj = tempPropInfo.GetValue(tempEnt, null);
+                                object childValue = childPropInfo.GetValue(parentValue, null);
 
                                 // A null child reads as "", as a null parent does. The branches then
                                 // test the parent property's declared type first. The child value's
                                 // own runtime type is examined only when none of them matches.
-                                if (tempObj == null) {
+                                if (childValue == null) {
                                     retStr = "";
                                 }
                                 else if (propInfo.PropertyType == typeof(PhysicalAddress)) {
-                                    retStr = tempObj as string;
+                                    retStr = childValue as string;
                                     fieldType = "string";
                                 }
                                 else if (propInfo.PropertyType == typeof(JobInfo)) {
-                                    if (tempObj.GetType() == typeof(string)) {
-                                        retStr = tempObj as string;
+                                    if (childValue.GetType() == typeof(string)) {
+                                        retStr = childValue as string;
                                         fieldType = "string";
                                     }
-                                    else if (tempObj.GetType() == typeof(DateTime)) {
-                                        retStr = ((DateTime)tempObj).ToString();
+                                    else if (childValue.GetType() == typeof(DateTime)) {
+                                        retStr = ((DateTime)childValue).ToString();
                                         fieldType = "datetime";
                                     }
-                                    else if (tempObj.GetType() == typeof(ReferenceType)) {
-                                        retStr = ((ReferenceType)tempObj).Value;
+                                    else if (childValue.GetType() == typeof(ReferenceType)) {
+                                        retStr = ((ReferenceType)childValue).Value;
                                         fieldType = "string";
                                     }
                                     else {
@@ -541,13 +538,13 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                 }
                                 else if (propInfo.PropertyType == typeof(CustomField)) {
-                                    if (tempObj.GetType() == typeof(string)) {
-                                        retStr = tempObj as string;
+                                    if (childValue.GetType() == typeof(string)) {
+                                        retStr = childValue as string;
                                         fieldType = "string";
                                     }
-                                    else if (tempObj.GetType() == typeof(bool)) {
-                                        bool tbl = (bool)tempObj;
-                                        if (tbl) {
+                                    else if (childValue.GetType() == typeof(bool)) {
+                                        bool boolValue = (bool)childValue;
+                                        if (boolValue) {
                                             retStr = "true";
                                         }
                                         else {
@@ -555,32 +552,32 @@ namespace FMBC_OE.IPPPkg {
                                         }
                                         fieldType = "string";
                                     }
-                                    else if (tempObj.GetType() == typeof(decimal)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(decimal)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "decimal";
                                     }
-                                    else if (tempObj.GetType() == typeof(float)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(float)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "float";
                                     }
-                                    else if (tempObj.GetType() == typeof(double)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(double)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "double";
                                     }
-                                    else if (tempObj.GetType() == typeof(int)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(int)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "int";
                                     }
-                                    else if (tempObj.GetType() == typeof(long)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(long)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "long";
                                     }
-                                    else if (tempObj.GetType() == typeof(DateTime)) {
-                                        retStr = ((DateTime)tempObj).ToString();
+                                    else if (childValue.GetType() == typeof(DateTime)) {
+                                        retStr = ((DateTime)childValue).ToString();
                                         fieldType = "datetime";
                                     }
-                                    else if (tempObj.GetType() == typeof(CustomFieldTypeEnum)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(CustomFieldTypeEnum)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "string";
                                     }
                                     else {
@@ -589,8 +586,8 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                 }
                                 else if (propInfo.PropertyType == typeof(CheckPayment)) {
-                                    if (tempObj.GetType() == typeof(string)) {
-                                        retStr = tempObj as string;
+                                    if (childValue.GetType() == typeof(string)) {
+                                        retStr = childValue as string;
                                         fieldType = "string";
                                     }
                                     else {
@@ -599,13 +596,13 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                 }
                                 else if (propInfo.PropertyType == typeof(CreditCardPayment)) {
-                                    if (tempObj.GetType() == typeof(string)) {
-                                        retStr = tempObj as string;
+                                    if (childValue.GetType() == typeof(string)) {
+                                        retStr = childValue as string;
                                         fieldType = "string";
                                     }
-                                    else if (tempObj.GetType() == typeof(bool)) {
-                                        bool tbl = (bool)tempObj;
-                                        if (tbl) {
+                                    else if (childValue.GetType() == typeof(bool)) {
+                                        bool boolValue = (bool)childValue;
+                                        if (boolValue) {
                                             retStr = "true";
                                         }
                                         else {
@@ -613,32 +610,32 @@ namespace FMBC_OE.IPPPkg {
                                         }
                                         fieldType = "string";
                                     }
-                                    else if (tempObj.GetType() == typeof(decimal)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(decimal)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "decimal";
                                     }
-                                    else if (tempObj.GetType() == typeof(float)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(float)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "float";
                                     }
-                                    else if (tempObj.GetType() == typeof(double)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(double)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "double";
                                     }
-                                    else if (tempObj.GetType() == typeof(int)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(int)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "int";
                                     }
-                                    else if (tempObj.GetType() == typeof(long)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(long)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "long";
                                     }
-                                    else if (tempObj.GetType() == typeof(DateTime)) {
-                                        retStr = ((DateTime)tempObj).ToString();
+                                    else if (childValue.GetType() == typeof(DateTime)) {
+                                        retStr = ((DateTime)childValue).ToString();
                                         fieldType = "datetime";
                                     }
-                                    else if (tempObj.GetType() == typeof(CustomFieldTypeEnum)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(CustomFieldTypeEnum)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "string";
                                     }
                                     else {
@@ -647,8 +644,8 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                 }
                                 else if (propInfo.PropertyType == typeof(LinkedTxn)) {
-                                    if (tempObj.GetType() == typeof(string)) {
-                                        retStr = tempObj as string;
+                                    if (childValue.GetType() == typeof(string)) {
+                                        retStr = childValue as string;
                                         fieldType = "string";
                                     }
                                     else {
@@ -657,32 +654,32 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                 }
                                 else if (propInfo.PropertyType == typeof(Line)) {
-                                    if (tempObj.GetType() == typeof(string)) {
-                                        retStr = tempObj as string;
+                                    if (childValue.GetType() == typeof(string)) {
+                                        retStr = childValue as string;
                                         fieldType = "string";
                                     }
-                                    else if (tempObj.GetType() == typeof(int)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(int)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "int";
                                     }
-                                    else if (tempObj.GetType() == typeof(long)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(long)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "long";
                                     }
-                                    else if (tempObj.GetType() == typeof(decimal)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(decimal)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "decimal";
                                     }
-                                    else if (tempObj.GetType() == typeof(float)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(float)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "float";
                                     }
-                                    else if (tempObj.GetType() == typeof(double)) {
-                                        retStr = tempObj.ToString();
+                                    else if (childValue.GetType() == typeof(double)) {
+                                        retStr = childValue.ToString();
                                         fieldType = "double";
                                     }
-                                    else if (tempObj.GetType().IsEnum) {
-                                        retStr = ((Enum)tempObj).ToString();
+                                    else if (childValue.GetType().IsEnum) {
+                                        retStr = ((Enum)childValue).ToString();
                                         fieldType = "string";
                                     }
                                     else {
@@ -691,60 +688,60 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                 }
                                 else if (propInfo.PropertyType == typeof(ReferenceType)) {
-                                    if (tempObj == null) {
+                                    if (childValue == null) {
                                         retStr = "";
                                     }
                                     else {
-                                        retStr = tempObj.ToString();
+                                        retStr = childValue.ToString();
                                     }
                                     fieldType = "string";
                                 }
-                                else if (tempObj.GetType() == typeof(string)) {
-                                    retStr = tempObj as string;
+                                else if (childValue.GetType() == typeof(string)) {
+                                    retStr = childValue as string;
                                     fieldType = "string";
                                 }
-                                else if (tempObj.GetType() == typeof(decimal)) {
-                                    retStr = tempObj.ToString();
+                                else if (childValue.GetType() == typeof(decimal)) {
+                                    retStr = childValue.ToString();
                                     fieldType = "decimal";
                                 }
-                                else if (tempObj.GetType() == typeof(float)) {
-                                    retStr = tempObj.ToString();
+                                else if (childValue.GetType() == typeof(float)) {
+                                    retStr = childValue.ToString();
                                     fieldType = "float";
                                 }
-                                else if (tempObj.GetType() == typeof(double)) {
-                                    retStr = tempObj.ToString();
+                                else if (childValue.GetType() == typeof(double)) {
+                                    retStr = childValue.ToString();
                                     fieldType = "double";
                                 }
-                                else if (tempObj.GetType() == typeof(int)) {
-                                    retStr = tempObj.ToString();
+                                else if (childValue.GetType() == typeof(int)) {
+                                    retStr = childValue.ToString();
                                     fieldType = "int";
                                 }
-                                else if (tempObj.GetType() == typeof(long)) {
-                                    retStr = tempObj.ToString();
+                                else if (childValue.GetType() == typeof(long)) {
+                                    retStr = childValue.ToString();
                                     fieldType = "long";
                                 }
-                                else if (tempObj.GetType() == typeof(TelephoneNumber)) {
-                                    retStr = ((TelephoneNumber)tempObj).FreeFormNumber;
+                                else if (childValue.GetType() == typeof(TelephoneNumber)) {
+                                    retStr = ((TelephoneNumber)childValue).FreeFormNumber;
                                     fieldType = "string";
                                 }
-                                else if (tempObj.GetType() == typeof(EmailAddress)) {
-                                    retStr = ((EmailAddress)tempObj).Address;
+                                else if (childValue.GetType() == typeof(EmailAddress)) {
+                                    retStr = ((EmailAddress)childValue).Address;
                                     fieldType = "string";
                                 }
-                                else if (tempObj.GetType() == typeof(WebSiteAddress)) {
-                                    retStr = ((WebSiteAddress)tempObj).URI;
+                                else if (childValue.GetType() == typeof(WebSiteAddress)) {
+                                    retStr = ((WebSiteAddress)childValue).URI;
                                     fieldType = "string";
                                 }
-                                else if (tempObj.GetType() == typeof(ReferenceType)) {
-                                    retStr = ((ReferenceType)tempObj).Value;
+                                else if (childValue.GetType() == typeof(ReferenceType)) {
+                                    retStr = ((ReferenceType)childValue).Value;
                                     fieldType = "string";
                                 }
-                                else if (tempObj.GetType() == typeof(DateTime)) {
-                                    retStr = ((DateTime)tempObj).ToString();
+                                else if (childValue.GetType() == typeof(DateTime)) {
+                                    retStr = ((DateTime)childValue).ToString();
                                     fieldType = "datetime";
                                 }
-                                else if (tempObj.GetType().BaseType == typeof(Enum)) {
-                                    retStr = ((Enum)tempObj).ToString();
+                                else if (childValue.GetType().BaseType == typeof(Enum)) {
+                                    retStr = ((Enum)childValue).ToString();
                                     fieldType = "string";
                                 }
                                 else {
@@ -773,18 +770,18 @@ namespace FMBC_OE.IPPPkg {
                                 retStr = "!!ERROR!!";
                                 goto EXIT;
                             }
-                            object tempEnt = propInfo.GetValue(m_currentEntity, null);
+                            object fieldValue = propInfo.GetValue(m_currentEntity, null);
 
-                            if (tempEnt != null) {
-                                if (tempEnt.GetType() == typeof(string)) {
-                                    retStr = tempEnt as string;
+                            if (fieldValue != null) {
+                                if (fieldValue.GetType() == typeof(string)) {
+                                    retStr = fieldValue as string;
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(bool)) {
+                                else if (fieldValue.GetType() == typeof(bool)) {
                                     // Booleans come back as "true" or "false" with fieldType
                                     // "string"; there is no separate boolean type.
-                                    bool tbl = (bool)tempEnt;
-                                    if (tbl) {
+                                    bool boolValue = (bool)fieldValue;
+                                    if (boolValue) {
                                         retStr = "true";
                                     }
                                     else {
@@ -792,56 +789,56 @@ namespace FMBC_OE.IPPPkg {
                                     }
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(decimal)) {
-                                    retStr = tempEnt.ToString();
+                                else if (fieldValue.GetType() == typeof(decimal)) {
+                                    retStr = fieldValue.ToString();
                                     fieldType = "decimal";
                                 }
-                                else if (tempEnt.GetType() == typeof(double)) {
-                                    retStr = tempEnt.ToString();
+                                else if (fieldValue.GetType() == typeof(double)) {
+                                    retStr = fieldValue.ToString();
                                     fieldType = "double";
                                 }
-                                else if (tempEnt.GetType() == typeof(float)) {
-                                    retStr = tempEnt.ToString();
+                                else if (fieldValue.GetType() == typeof(float)) {
+                                    retStr = fieldValue.ToString();
                                     fieldType = "float";
                                 }
-                                else if (tempEnt.GetType() == typeof(int)) {
-                                    retStr = tempEnt.ToString();
+                                else if (fieldValue.GetType() == typeof(int)) {
+                                    retStr = fieldValue.ToString();
                                     fieldType = "int";
                                 }
-                                else if (tempEnt.GetType() == typeof(long)) {
-                                    retStr = tempEnt.ToString();
+                                else if (fieldValue.GetType() == typeof(long)) {
+                                    retStr = fieldValue.ToString();
                                     fieldType = "long";
                                 }
-                                else if (tempEnt.GetType() == typeof(TelephoneNumber)) {
-                                    retStr = ((TelephoneNumber)tempEnt).FreeFormNumber;
+                                else if (fieldValue.GetType() == typeof(TelephoneNumber)) {
+                                    retStr = ((TelephoneNumber)fieldValue).FreeFormNumber;
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(EmailAddress)) {
-                                    retStr = ((EmailAddress)tempEnt).Address;
+                                else if (fieldValue.GetType() == typeof(EmailAddress)) {
+                                    retStr = ((EmailAddress)fieldValue).Address;
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(WebSiteAddress)) {
-                                    retStr = ((WebSiteAddress)tempEnt).URI;
+                                else if (fieldValue.GetType() == typeof(WebSiteAddress)) {
+                                    retStr = ((WebSiteAddress)fieldValue).URI;
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(ReferenceType)) {
-                                    retStr = ((ReferenceType)tempEnt).Value;
+                                else if (fieldValue.GetType() == typeof(ReferenceType)) {
+                                    retStr = ((ReferenceType)fieldValue).Value;
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(DateTime)) {
+                                else if (fieldValue.GetType() == typeof(DateTime)) {
                                     // DateTime, decimal, float and double text comes from ToString
                                     // with the current culture, so a caller parsing it must use
                                     // the same culture. For example, 1234.5m may come back as
                                     // "1234,5".
-                                    retStr = ((DateTime)tempEnt).ToString();
+                                    retStr = ((DateTime)fieldValue).ToString();
                                     fieldType = "datetime";
                                 }
-                                else if (tempEnt.GetType().BaseType == typeof(Enum)) {
-                                    retStr = ((Enum)tempEnt).ToString();
+                                else if (fieldValue.GetType().BaseType == typeof(Enum)) {
+                                    retStr = ((Enum)fieldValue).ToString();
                                     fieldType = "string";
                                 }
-                                else if (tempEnt.GetType() == typeof(MemoRef)) {
-                                    retStr = ((MemoRef)tempEnt).Value;
+                                else if (fieldValue.GetType() == typeof(MemoRef)) {
+                                    retStr = ((MemoRef)fieldValue).Value;
                                     fieldType = "string";
                                 }
                                 else {
