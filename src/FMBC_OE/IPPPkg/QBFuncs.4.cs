@@ -39,7 +39,7 @@ namespace FMBC_OE.IPPPkg
                     return CreateXMLFromException(anObj);
                 }
 
-                XmlDocument docs = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 // The serializer is built for the declared type argument, not for anObj's runtime
                 // type, so callers must pass a type that anObj can be serialized as.
                 XmlSerializer serializer = new XmlSerializer(type);
@@ -53,10 +53,10 @@ namespace FMBC_OE.IPPPkg
                     // The stream must be rewound before loading, or XmlDocument would start
                     // reading at the end of what was just written and find no content.
                     stream.Position = 0;
-                    docs.Load(stream);
+                    doc.Load(stream);
                    // InnerXml returns the document as one string without the original indentation.
                    // The XML declaration written by the serializer is kept.
-                   return docs.InnerXml;
+                   return doc.InnerXml;
                 }
             }
             catch (Exception)
@@ -77,14 +77,14 @@ namespace FMBC_OE.IPPPkg
                 // element's runtime type is collected and handed to the serializer as an extra
                 // known type. Without this, serializing any element that is not a plain object
                 // would fail.
-                List<Type> types = new List<Type>(arrObj.Count());
+                List<Type> types = new List<Type>(arrObj.Length);
                 // An empty array yields no extra types, and the serializer then writes an empty
                 // array element.
                 foreach(object obj in arrObj)
                 {
                     types.Add(obj.GetType());
                 }
-                XmlDocument docs = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 // The serializer is always built for object[], so the type parameter does not take
                 // part in serialization.
                 XmlSerializer serializer = new XmlSerializer(typeof(object[]), types.ToArray());
@@ -94,8 +94,8 @@ namespace FMBC_OE.IPPPkg
                     serializer.Serialize(stream, arrObj);
                     // Rewind before loading, for the same reason as in CreateXML.
                     stream.Position = 0;
-                    docs.Load(stream);
-                    return docs.InnerXml;
+                    doc.Load(stream);
+                    return doc.InnerXml;
                 }
             }
             catch (Exception)
@@ -107,37 +107,35 @@ namespace FMBC_OE.IPPPkg
         /// <summary>
         /// Creates XML from exception
         /// </summary>
-        private string CreateXMLFromException(object obj)
+        private string CreateXMLFromException(object exception)
         {
-            string XmlizedString = "";
+            string xml = "";
 
             try
             {
                 // A null exception is rejected here, because WriteException would otherwise write
                 // nothing and return an empty document body.
-                if (obj == null)
+                if (exception == null)
                     throw new ArgumentNullException("exception");
 
-                // This is a StringWriter despite the name, so the result is built in memory as a
-                // string.
-                var memoryStream = new StringWriter();
+                var stringWriter = new StringWriter();
 
                 // The writer must be disposed (and so flushed) before the StringWriter is read
                 // below. Reading it inside the using block could return incomplete XML.
-                using (var xmlWriter = XmlWriter.Create(memoryStream))
+                using (var xmlWriter = XmlWriter.Create(stringWriter))
                 {
-                    WriteException(xmlWriter, "exception", obj);
+                    WriteException(xmlWriter, "exception", exception);
                 }
 
                 // XmlWriter over a StringWriter declares the encoding as UTF-16, because a .NET
                 // string is UTF-16.
-                XmlizedString = memoryStream.ToString();
+                xml = stringWriter.ToString();
             }
             catch (Exception)
             {
                 throw;
             }
-            return XmlizedString;
+            return xml;
         }
 
         /// <summary>
@@ -228,7 +226,7 @@ namespace FMBC_OE.IPPPkg
                     // Specified flag is false.
                     case OperationEnum.update:
                         ((Customer)this.m_currentEntity).sparse = SparseUpdate;
-                        ((Customer)this.m_currentEntity).sparseSpecified = SparseUpdate ? true : false;
+                        ((Customer)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<Customer>(((Customer)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -292,9 +290,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Customer>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<Customer>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<Customer>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             // Results are appended to m_RsEntities, which is not cleared in this
                             // method. Entries from earlier calls therefore stay in the list and
                             // count toward the emptiness check below.
@@ -355,7 +352,7 @@ namespace FMBC_OE.IPPPkg
                     // update request.
                     case OperationEnum.update:
                         ((Invoice)this.m_currentEntity).sparse = SparseUpdate;
-                        ((Invoice)this.m_currentEntity).sparseSpecified = SparseUpdate? true: false;
+                        ((Invoice)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<Invoice>(((Invoice)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -401,9 +398,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Invoice>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<Invoice>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<Invoice>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             this.m_RsEntities.Add(entity);
                         }
 
@@ -453,7 +449,7 @@ namespace FMBC_OE.IPPPkg
                     // sparseSpecified controls whether the sparse flag is sent at all.
                     case OperationEnum.update:
                         ((Bill)this.m_currentEntity).sparse = SparseUpdate;
-                        ((Bill)this.m_currentEntity).sparseSpecified = SparseUpdate ? true : false;
+                        ((Bill)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<Bill>(((Bill)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -500,9 +496,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Bill>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<Bill>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<Bill>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             this.m_RsEntities.Add(entity);
                         }
 
@@ -553,7 +548,7 @@ namespace FMBC_OE.IPPPkg
                     // request.
                     case OperationEnum.update:
                         ((BillPayment)this.m_currentEntity).sparse = SparseUpdate;
-                        ((BillPayment)this.m_currentEntity).sparseSpecified = SparseUpdate ? true : false;
+                        ((BillPayment)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<BillPayment>(((BillPayment)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -599,9 +594,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<BillPayment>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<BillPayment>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<BillPayment>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             this.m_RsEntities.Add(entity);
                         }
 
@@ -652,7 +646,7 @@ namespace FMBC_OE.IPPPkg
                     // request.
                     case OperationEnum.update:
                         ((CreditMemo)this.m_currentEntity).sparse = SparseUpdate;
-                        ((CreditMemo)this.m_currentEntity).sparseSpecified = SparseUpdate ? true : false;
+                        ((CreditMemo)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<CreditMemo>(((CreditMemo)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -698,9 +692,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<CreditMemo>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<CreditMemo>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<CreditMemo>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             this.m_RsEntities.Add(entity);
                         }
 
@@ -751,7 +744,7 @@ namespace FMBC_OE.IPPPkg
                     // request.
                     case OperationEnum.update:
                         ((Estimate)this.m_currentEntity).sparse = SparseUpdate;
-                        ((Estimate)this.m_currentEntity).sparseSpecified = SparseUpdate ? true : false;
+                        ((Estimate)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<Estimate>(((Estimate)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -797,9 +790,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Estimate>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<Estimate>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<Estimate>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             this.m_RsEntities.Add(entity);
                         }
 
@@ -851,7 +843,7 @@ namespace FMBC_OE.IPPPkg
                     // request.
                     case OperationEnum.update:
                         ((JournalEntry)this.m_currentEntity).sparse = SparseUpdate;
-                        ((JournalEntry)this.m_currentEntity).sparseSpecified = SparseUpdate ? true : false;
+                        ((JournalEntry)this.m_currentEntity).sparseSpecified = SparseUpdate;
                         this.m_currentEntity = dService.Update<JournalEntry>(((JournalEntry)this.m_currentEntity));
                         break;
                     case OperationEnum.query:
@@ -895,9 +887,8 @@ namespace FMBC_OE.IPPPkg
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<JournalEntry>))
                     {
-                        foreach (object entity_loopVariable in ((ReadOnlyCollection<JournalEntry>)this.m_currentEntity))
+                        foreach (object entity in ((ReadOnlyCollection<JournalEntry>)this.m_currentEntity))
                         {
-                            var entity = entity_loopVariable;
                             this.m_RsEntities.Add(entity);
                         }
 

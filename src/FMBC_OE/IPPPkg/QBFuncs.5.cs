@@ -362,12 +362,12 @@ namespace FMBC_OE.IPPPkg
 						m_currentEntity = dService.Update<SalesReceipt>((SalesReceipt)m_currentEntity);
 						break;
 					case OperationEnum.query:
-						QueryService<SalesReceipt> QSPch = new QueryService<SalesReceipt>(context);
+						QueryService<SalesReceipt> QSSr = new QueryService<SalesReceipt>(context);
 						// A negative maxResults is replaced by the SalesReceipt count and then
 						// capped at 500.
 						if (this.maxResults < 0)
 						{
-							this.maxResults = QSPch.Count();
+							this.maxResults = QSSr.Count();
 						}
 						if (this.maxResults == 0)
 						{
@@ -382,7 +382,7 @@ namespace FMBC_OE.IPPPkg
 							query = query + string.Format(" {0}", max);
 							query = query + string.Format(" {0}", this.maxResults.ToString());
 						}
-						m_currentEntity = QSPch.ExecuteIdsQuery(query, QueryOperationType.query);
+						m_currentEntity = QSSr.ExecuteIdsQuery(query, QueryOperationType.query);
 						break;
 					case OperationEnum.@void:
 						m_currentEntity = dService.Void<SalesReceipt>((SalesReceipt)m_currentEntity);

@@ -22,7 +22,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteEmployeeOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -101,7 +101,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Employee>))
                     {
@@ -121,7 +121,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -136,14 +136,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteItemOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -220,7 +220,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Item>))
                     {
@@ -239,7 +239,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -254,14 +254,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecutePaymentMethodOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -336,7 +336,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<PaymentMethod>))
                     {
@@ -353,7 +353,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -368,14 +368,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -384,7 +384,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteTaxCodeOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -449,7 +449,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<TaxCode>))
                     {
@@ -466,7 +466,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -481,14 +481,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteTaxRateOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -564,7 +564,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<TaxRate>))
                     {
@@ -581,7 +581,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -596,14 +596,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -612,7 +612,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteTermOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -678,7 +678,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Term>))
                     {
@@ -695,7 +695,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -710,14 +710,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteVendorOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -792,7 +792,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Vendor>))
                     {
@@ -809,7 +809,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -824,14 +824,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -840,7 +840,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteAttachableOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -906,7 +906,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<Attachable>))
                     {
@@ -923,7 +923,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -938,14 +938,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
 
         /// <summary>
@@ -954,7 +954,7 @@ namespace FMBC_OE.IPPPkg
         /// </summary>
         private bool ExecuteCompanyInfoOp()
         {
-            bool set_to_return = true;
+            bool success = true;
 
             try
             {
@@ -1020,7 +1020,7 @@ namespace FMBC_OE.IPPPkg
                                     "No results found",
                                     "PCQO_RqExecute","Info",1),
                                 "Informational Warning");
-                        set_to_return = false;
+                        success = false;
                     }
                     else if (this.m_currentEntity.GetType() == typeof(ReadOnlyCollection<CompanyInfo>))
                     {
@@ -1039,7 +1039,7 @@ namespace FMBC_OE.IPPPkg
                                 "No results found",
                                 "PCQO_RqExecute", "Info", 1), "Informational Warning");
 
-                            set_to_return = false;
+                            success = false;
                         }
                         else
                         {
@@ -1054,14 +1054,14 @@ namespace FMBC_OE.IPPPkg
                                     new FMBOError("There was an error during the operation",
                                     "PCQO_RqExecute", "Error", -510),
                                     "Execution Error");
-                    set_to_return = false;
+                    success = false;
                 }
             }
             catch (System.Exception)
             {
                 throw;
             }
-            return set_to_return;
+            return success;
         }
     }
 

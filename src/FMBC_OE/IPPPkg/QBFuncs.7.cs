@@ -48,20 +48,20 @@ namespace FMBC_OE.IPPPkg
                     case OperationEnum.update:
                         {
                             ((Preferences)m_currentEntity).sparse = SparseUpdate;
-                            ((Preferences)m_currentEntity).sparseSpecified = (SparseUpdate ? true : false);
+                            ((Preferences)m_currentEntity).sparseSpecified = SparseUpdate;
                             m_currentEntity = dService.Update<Preferences>((Preferences)m_currentEntity);
                         }
                         break;
                     case OperationEnum.query:
                         {
-                            QueryService<Preferences> _queryService = new QueryService<Preferences>(context);
+                            QueryService<Preferences> queryService = new QueryService<Preferences>(context);
 
                             // A negative maxResults, which ClearEntities sets as -1, means no
                             // limit was set; the count of Preferences records on the service is
                             // then used as the limit.
                             if (maxResults < 0)
                             {
-                                maxResults = _queryService.Count();
+                                maxResults = queryService.Count();
                             }
 
                             // A count of zero, or an explicit zero, falls back to 500, so the
@@ -86,7 +86,7 @@ namespace FMBC_OE.IPPPkg
                                 query = query + string.Format(" {0}", maxResults.ToString());
                             }
 
-                            m_currentEntity = _queryService.ExecuteIdsQuery(query, Intuit.Ipp.QueryFilter.QueryOperationType.query);
+                            m_currentEntity = queryService.ExecuteIdsQuery(query, Intuit.Ipp.QueryFilter.QueryOperationType.query);
                         }
                         break;
                     case OperationEnum.@void:
@@ -173,162 +173,136 @@ namespace FMBC_OE.IPPPkg
             {
                 case "customer":
                     {
-                        QueryService<Customer> _queryService = new QueryService<Customer>(context);
                         // Each case runs its own count query against the service, so every call is
                         // a network round trip.
-                        count = _queryService.Count();
+                        count = new QueryService<Customer>(context).Count();
                     }
                     break;
                 case "invoice":
                     {
-                        QueryService<Invoice> _queryService = new QueryService<Invoice>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Invoice>(context).Count();
                     }
                     break;
                 case "bill":
                     {
-                        QueryService<Bill> _queryService = new QueryService<Bill>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Bill>(context).Count();
                     }
                     break;
                 case "billpayment":
                     {
-                        QueryService<BillPayment> _queryService = new QueryService<BillPayment>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<BillPayment>(context).Count();
                     }
                     break;
                 case "creditmemo":
                     {
-                        QueryService<CreditMemo> _queryService = new QueryService<CreditMemo>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<CreditMemo>(context).Count();
                     }
                     break;
                 case "estimate":
                     {
-                        QueryService<Estimate> _queryService = new QueryService<Estimate>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Estimate>(context).Count();
                     }
                     break;
                 case "journalentry":
                     {
-                        QueryService<JournalEntry> _queryService = new QueryService<JournalEntry>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<JournalEntry>(context).Count();
                     }
                     break;
                 case "payment":
                     {
-                        QueryService<Payment> _queryService = new QueryService<Payment>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Payment>(context).Count();
                     }
                     break;
                 case "paymentmethod":
                     {
-                        QueryService<PaymentMethod> _queryService = new QueryService<PaymentMethod>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<PaymentMethod>(context).Count();
                     }
                     break;
                 case "purchase":
                     {
-                        QueryService<Purchase> _queryService = new QueryService<Purchase>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Purchase>(context).Count();
                     }
                     break;
                 case "purchaseorder":
                     {
-                        QueryService<PurchaseOrder> _queryService = new QueryService<PurchaseOrder>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<PurchaseOrder>(context).Count();
                     }
                     break;
                 case "salesreceipt":
                     {
-                        QueryService<SalesReceipt> _queryService = new QueryService<SalesReceipt>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<SalesReceipt>(context).Count();
                     }
                     break;
                 case "timeactivity":
                     {
-                        QueryService<TimeActivity> _queryService = new QueryService<TimeActivity>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<TimeActivity>(context).Count();
                     }
                     break;
                 case "vendorcredit":
                     {
-                        QueryService<VendorCredit> _queryService = new QueryService<VendorCredit>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<VendorCredit>(context).Count();
                     }
                     break;
                 case "account":
                     {
-                        QueryService<Account> _queryService = new QueryService<Account>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Account>(context).Count();
                     }
                     break;
                 // The Intuit.Ipp.Data.Class name is written out in full because the bare name
                 // Class would be ambiguous here; Term below is written the same way.
                 case "class":
                     {
-                        QueryService<Intuit.Ipp.Data.Class> _queryService = new QueryService<Intuit.Ipp.Data.Class>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Intuit.Ipp.Data.Class>(context).Count();
                     }
                     break;
                 case "department":
                     {
-                        QueryService<Department> _queryService = new QueryService<Department>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Department>(context).Count();
                     }
                     break;
                 case "employee":
                     {
-                        QueryService<Employee> _queryService = new QueryService<Employee>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Employee>(context).Count();
                     }
                     break;
                 case "item":
                     {
-                        QueryService<Item> _queryService = new QueryService<Item>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Item>(context).Count();
                     }
                     break;
                 case "taxcode":
                     {
-                        QueryService<TaxCode> _queryService = new QueryService<TaxCode>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<TaxCode>(context).Count();
                     }
                     break;
                 case "taxrate":
                     {
-                        QueryService<TaxRate> _queryService = new QueryService<TaxRate>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<TaxRate>(context).Count();
                     }
                     break;
                 case "term":
                     {
-                        QueryService<Intuit.Ipp.Data.Term> _queryService = new QueryService<Intuit.Ipp.Data.Term>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Intuit.Ipp.Data.Term>(context).Count();
                     }
                     break;
                 case "vendor":
                     {
-                        QueryService<Vendor> _queryService = new QueryService<Vendor>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Vendor>(context).Count();
                     }
                     break;
                 case "attachable":
                     {
-                        QueryService<Attachable> _queryService = new QueryService<Attachable>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Attachable>(context).Count();
                     }
                     break;
                 case "companyinfo":
                     {
-                        QueryService<CompanyInfo> _queryService = new QueryService<CompanyInfo>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<CompanyInfo>(context).Count();
                     }
                     break;
                 case "preferences":
                     {
-                        QueryService<Preferences> _queryService = new QueryService<Preferences>(context);
-                        count = _queryService.Count();
+                        count = new QueryService<Preferences>(context).Count();
                     }
                     break;
                 default:
@@ -408,25 +382,25 @@ namespace FMBC_OE.IPPPkg
                             fmFixVal.AssignFixPt(value.GetAsNumber());
                             fmFixVal.SetPrecision(2);
 
-                            // i is the length of the rounded amount's text and j the position of
-                            // its '.', or -1 if there is none. These decide how many zeros to
-                            // append to that text so the amount shows two decimals.
-                            int i = fmFixVal.AsFloat().ToString().Length;
-                            int j = fmFixVal.AsFloat().ToString().IndexOf('.', 0);
+                            // textLength is the length of the rounded amount's text and dotIndex
+                            // the position of its '.', or -1 if there is none. These decide how
+                            // many zeros to append to that text so the amount shows two decimals.
+                            int textLength = fmFixVal.AsFloat().ToString().Length;
+                            int dotIndex = fmFixVal.AsFloat().ToString().IndexOf('.', 0);
 
-                            if (j == -1)
+                            if (dotIndex == -1)
                             {
                                 // With no decimal point a whole number gets ".00", so 12 becomes
                                 // "12.00".
                                 retVal = string.Format("{0}.00", fmFixVal.AsFloat().ToString());
                             }
-                            else if (j == i)
+                            else if (dotIndex == textLength)
                             {
-                                // A point can never be found at index i, so this branch is never
-                                // taken.
+                                // A point can never be found at index textLength, so this branch is
+                                // never taken.
                                 retVal = string.Format("{0}00", fmFixVal.AsFloat().ToString());
                             }
-                            else if ((j == i - 2))
+                            else if (dotIndex == textLength - 2)
                             {
                                 // If the dot has one digit after it, a single "0" is appended, as
                                 // 12.5 becomes "12.50".
@@ -434,7 +408,7 @@ namespace FMBC_OE.IPPPkg
                             }
                             else
                             {
-                                retVal = string.Format("{0}", fmFixVal.AsFloat().ToString());
+                                retVal = fmFixVal.AsFloat().ToString();
                             }
                         }
                         break;
@@ -493,7 +467,7 @@ namespace FMBC_OE.IPPPkg
                             // rather than wrapped. The second test rejects negatives whose
                             // magnitude is greater than int.MaxValue, so int.MinValue itself is
                             // also rejected.
-                            if (fmNum.AsFloat() > (int.MaxValue))
+                            if (fmNum.AsFloat() > int.MaxValue)
                             {
                                 retVal = "!!ERROR!!";
                             }
@@ -505,31 +479,32 @@ namespace FMBC_OE.IPPPkg
                             {
                                 // The value is written as the float's text and is not truncated,
                                 // so a fractional input such as 2.5 is emitted as "2.5".
-                                retVal = string.Format("{0}", fmNum.AsFloat().ToString());
+                                retVal = fmNum.AsFloat().ToString();
                             }
                         }
                         break;
                     case qbFieldTypeEnum.qbPRICETYPE:
                     case qbFieldTypeEnum.qbFLOATTYPE:
                         {
-                            int i = value.GetAsText().GetString().Length;
-                            int j = value.GetAsText().GetString().IndexOf('.', 0);
-                            // If there is no decimal point, j is set to the text length; otherwise
-                            // j is the index of the first fractional digit.
-                            if (j == -1)
+                            int textLength = value.GetAsText().GetString().Length;
+                            int fractionStart = value.GetAsText().GetString().IndexOf('.', 0);
+                            // If there is no decimal point, fractionStart is set to the text
+                            // length; otherwise fractionStart is the index of the first fractional
+                            // digit.
+                            if (fractionStart == -1)
                             {
-                                j = i;
+                                fractionStart = textLength;
                             }
                             else
                             {
-                                j += 1;
+                                fractionStart += 1;
                             }
                             fmx.FixPt fmFixVal = new fmx.FixPt();
                             fmFixVal.AssignFixPt(value.GetAsNumber());
-                            // i - j is the number of decimals given. Fewer than three take the
-                            // two-decimal branch and its 9.999999999e07 limit; three or more keep
-                            // five decimals.
-                            if (i - j < 3) //With at most 2 decimal places, rounding to 2 places loses nothing.
+                            // textLength - fractionStart is the number of decimals given. Fewer
+                            // than three take the two-decimal branch and its 9.999999999e07 limit;
+                            // three or more keep five decimals.
+                            if (textLength - fractionStart < 3) //With at most 2 decimal places, rounding to 2 places loses nothing.
                             {
                                 fmFixVal.SetPrecision(2);
                                 if (Math.Abs(fmFixVal.AsFloat()) > 9.999999999e07)
@@ -553,7 +528,7 @@ namespace FMBC_OE.IPPPkg
                                 }
                             }
 
-                            retVal = string.Format("{0}", fmFixVal.AsFloat().ToString());
+                            retVal = fmFixVal.AsFloat().ToString();
                         }
                         break;
                     case qbFieldTypeEnum.qbQUANTYPE:
@@ -570,7 +545,7 @@ namespace FMBC_OE.IPPPkg
                             }
                             else
                             {
-                                retVal = string.Format("{0}", fmFixVal.AsFloat().ToString());
+                                retVal = fmFixVal.AsFloat().ToString();
                             }
                         }
                         break;
@@ -608,33 +583,33 @@ namespace FMBC_OE.IPPPkg
             return retVal;
         }//FormatInputString
 
-        //  ParseInput (input , &cId , &dType , &oaVer)
+        //  ParseInput (input , &companyId , &dataSource , &oauthVerifier)
         //-------------------------//---------------------//
         //  Takes in the input from the browser upon succesful
         //  completing of the QB authentication page.
         //
-        private void ParseInput(string input, ref string cId, ref string dType, ref string oaVer)
+        private void ParseInput(string input, ref string companyId, ref string dataSource, ref string oauthVerifier)
         {
-            // The query string is split on '&' and then '='. A pair without '=' leaves sToken with
-            // a single element, so a key match would index past the end. Values are taken as-is,
-            // with no URL decoding. Unknown keys are ignored, and each ref argument keeps its old
-            // value if its key is absent.
-            string[] token = Regex.Split(input, "&");
-            string[] sToken;
-            foreach (string sToken_s in token)
+            // The query string is split on '&' and then '='. A pair without '=' leaves keyValue
+            // with a single element, so a key match would index past the end. Values are taken
+            // as-is, with no URL decoding. Unknown keys are ignored, and each ref argument keeps
+            // its old value if its key is absent.
+            string[] pairs = Regex.Split(input, "&");
+            string[] keyValue;
+            foreach (string pair in pairs)
             {
-                sToken = Regex.Split(sToken_s, "=");
-                if (sToken[0].Equals("oauth_verifier"))
+                keyValue = Regex.Split(pair, "=");
+                if (keyValue[0].Equals("oauth_verifier"))
                 {
-                    oaVer = sToken[1];
+                    oauthVerifier = keyValue[1];
                 }
-                else if (sToken[0].Equals("realmId"))
+                else if (keyValue[0].Equals("realmId"))
                 {
-                    cId = sToken[1];
+                    companyId = keyValue[1];
                 }
-                else if (sToken[0].Equals("dataSource"))
+                else if (keyValue[0].Equals("dataSource"))
                 {
-                    dType = sToken[1];
+                    dataSource = keyValue[1];
                 }
             }
         }//ParseInput
@@ -646,12 +621,10 @@ namespace FMBC_OE.IPPPkg
         //
         private string Base64Decode(string input)
         {
-            string retVal;
             // Throws FormatException on input that is not valid Base64; the decoded bytes are read
             // as UTF-8.
-            byte[] b = Convert.FromBase64String(input);
-            retVal = System.Text.Encoding.UTF8.GetString(b);
-            return retVal;
+            byte[] bytes = Convert.FromBase64String(input);
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }//Base64Decode
 
         //  Base64Encode(input)
@@ -661,8 +634,8 @@ namespace FMBC_OE.IPPPkg
         //
         private string Base64Encode(string input)
         {
-            byte[] encbuff = System.Text.Encoding.UTF8.GetBytes(input);
-            return Convert.ToBase64String(encbuff);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(input);
+            return Convert.ToBase64String(bytes);
         }//Base64Encode
 
         //  SetError(errDest,&err,desc)
