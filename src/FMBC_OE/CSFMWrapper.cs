@@ -1046,16 +1046,16 @@ namespace FMBC_OE
             // shutdown, 7 is a string lookup. All other calls are ignored.
             switch (gFMX_ExternCallPtr.whichCall)
             {
-                case (byte)fmxCmd.kFMXT_Init: // init
+                case (byte)fmxCmd.kFMXT_Init:
                     {
                         int result = Do_PluginInit(gFMX_ExternCallPtr.extnVersion);
                         gFMX_ExternCallPtr.result = (IntPtr)result;
                     }
                     break;
-                case (byte)fmxCmd.kFMXT_Shutdown: // shutdown
+                case (byte)fmxCmd.kFMXT_Shutdown:
                     Do_PluginShutdown();
                     break;
-                case (byte)fmxCmd.kFMXT_GetString: // get string
+                case (byte)fmxCmd.kFMXT_GetString:
                     {
                         Do_GetString(gFMX_ExternCallPtr.param1, gFMX_ExternCallPtr.param2,
                         gFMX_ExternCallPtr.param3, gFMX_ExternCallPtr.result);

@@ -20,7 +20,7 @@ namespace FMBC_OE
 
         public SplashScreen()
         {
-            Text = CSFMWrapper.Do_GetString(128, false);
+            Text = CSFMWrapper.Do_GetString((int)fmxtStrs.kFMXT_NameStr, false);
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.CenterScreen;
             ShowInTaskbar = false;
