@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using FMBC_OE;
+using static HostApi;
 using Xunit;
 
 /// <summary>
@@ -48,21 +49,8 @@ public sealed class PluginHostFixture : IDisposable
 [Collection("WebServices")]
 public class HostTests : IClassFixture<PluginHostFixture>
 {
-    private const string Lib = "FMWrapper.dll";
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern IntPtr FM_Text_Constructor1(ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern void FM_Text_Assign(IntPtr text, byte[] s, int encoding, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern uint FM_Text_GetSize(IntPtr text, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern void FM_Text_GetBytes(IntPtr text, byte[] buffer, uint bufferSize, uint position, uint size, int encoding, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern IntPtr FM_Locale_Constructor1(int type, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern IntPtr FM_Data_Constructor1(ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern short FM_Data_SetAsText(IntPtr data, IntPtr text, IntPtr locale, int nativeType, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern IntPtr FM_Data_GetAsText(IntPtr data, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern IntPtr FM_DataVect_Constructor1(ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern void FM_DataVect_PushBack(IntPtr vect, IntPtr data, ref fmx.fmxcpt x);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern int FM_Host_FindFunction(string name, out IntPtr function, out short minArgs, out short maxArgs, out ushort functionId, StringBuilder prototype, int prototypeSize);
-    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)] static extern int FM_Host_FunctionCount();
+    [DllImport("FMWrapper.dll", CallingConvention = CallingConvention.Cdecl)] static extern int FM_Host_FunctionCount();
 
-    private const int kEncoding_UTF8 = 1, kDTText = 1, kDTNumber = 2, kType_System = 1;
     private const string Version = "1.0.1.4";
     private const string NotRegistered = "Please register this plug-in before using.";
 
@@ -94,7 +82,6 @@ public class HostTests : IClassFixture<PluginHostFixture>
         new object[] { "PCQO_SFormatString", 199, 2, 2 },
     };
 
-    private static fmx.fmxcpt x;
     private readonly PluginHostFixture host;
 
     public HostTests(PluginHostFixture host)
@@ -265,18 +252,8 @@ public class HostTests : IClassFixture<PluginHostFixture>
 
     private static IntPtr NewData(string value, int nativeType)
     {
-        IntPtr text = FM_Text_Constructor1(ref x);
-        FM_Text_Assign(text, Encoding.UTF8.GetBytes(value + "\0"), kEncoding_UTF8, ref x);
         IntPtr data = FM_Data_Constructor1(ref x);
-        FM_Data_SetAsText(data, text, FM_Locale_Constructor1(kType_System, ref x), nativeType, ref x);
+        FM_Data_SetAsText(data, NewText(value), FM_Locale_Constructor1(kType_System, ref x), nativeType, ref x);
         return data;
-    }
-
-    private static string TextOf(IntPtr text)
-    {
-        uint size = FM_Text_GetSize(text, ref x);
-        var buffer = new byte[size * 3 + 1];
-        FM_Text_GetBytes(text, buffer, (uint)buffer.Length, 0, size, kEncoding_UTF8, ref x);
-        return Encoding.UTF8.GetString(buffer, 0, Array.IndexOf(buffer, (byte)0));
     }
 }
